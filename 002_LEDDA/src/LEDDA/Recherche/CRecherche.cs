@@ -1,0 +1,9 @@
+namespace LEDDA2.Recherche
+{
+	public class CRecherche
+	{
+		public CRecherche()
+		{
+		}
+	}
+}
