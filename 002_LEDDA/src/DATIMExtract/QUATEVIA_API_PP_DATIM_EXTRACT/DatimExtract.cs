@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using CS_Script;
 using QUATEVIA.API.PP.MCO.DATIM;
 using ExtractDatim;
-using QuateviaZipLib;
 using QUATEVIA.API.PP.UTILS.BD;
 using System.IO;
 using System.Text;

@@ -13,9 +13,6 @@ using QUATEVIA.API.PP.UTILS;
 using QUATEVIA.API.PP.UTILS.BD;
 
 using any2csv;
-using RefDatim;
-using RefDatim.rss;
-using RefDatim.sae;
 
 using LEDDA2.Fichiers;
 using LEDDA2.Signature;
