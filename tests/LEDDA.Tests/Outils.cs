@@ -1,9 +1,12 @@
+using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using LEDDA2.Metier;
 
 namespace LEDDA.Tests
 {
-	/// <summary>Dossier de LEDDA (celui du programme lancé) et remise à neuf de sa base</summary>
+	/// <summary>Dossier de LEDDA (celui du programme lancé), remise à neuf de sa base, réponses aux dialogues</summary>
 	internal static class Outils
 	{
 		internal static string App
@@ -16,7 +19,13 @@ namespace LEDDA.Tests
 			get { return "provider = Microsoft.Jet.OLEDB.4.0;Data Source=" + App + "/sys/bd/datim.mdb"; }
 		}
 
-		internal static void Reinit()
+		/// <summary>Dossier de données des tests, hors du dossier de LEDDA</summary>
+		internal static string Donnees
+		{
+			get { return Path.Combine(Path.GetTempPath(), "ledda-tests"); }
+		}
+
+		internal static CTraitements Reinit()
 		{
 			string bd = App + "/sys/bd/datim.mdb";
 			if (!File.Exists(bd + ".orig"))
@@ -24,9 +33,56 @@ namespace LEDDA.Tests
 			File.Delete(bd + "-wal");
 			File.Delete(bd + "-shm");
 			File.Copy(bd + ".orig", bd, true);
-			foreach (string d in new[] { "/sys/wks", "/wks", "/sauvegarde", "/ref", "/data" })
-				if (Directory.Exists(App + d))
-					Directory.Delete(App + d, true);
+			foreach (string d in new[] { App + "/sys/wks", App + "/wks", App + "/sauvegarde", App + "/ref", Donnees })
+				if (Directory.Exists(d))
+					Directory.Delete(d, true);
+			Directory.CreateDirectory(Donnees);
+			return new CTraitements(App);
+		}
+
+		/// <summary>Appelle un gestionnaire d'événement privé d'un formulaire ; renvoie le message de l'exception levée</summary>
+		internal static string Cliquer(object form, string handler)
+		{
+			try
+			{
+				form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+				return null;
+			}
+			catch (TargetInvocationException e)
+			{
+				return e.InnerException.Message;
+			}
+		}
+
+		internal static T Champ<T>(object form, string nom)
+		{
+			return (T)form.GetType().GetField(nom, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		}
+
+		/// <summary>Pendant l'action, valide chaque dialogue modal par son bouton OK</summary>
+		internal static string ValiderDialogues(Func<string> action)
+		{
+			Timer t = new Timer { Interval = 300 };
+			t.Tick += (s, e) =>
+			{
+				foreach (Form f in Application.OpenForms)
+					foreach (Control c in f.Controls)
+						if (c is Button && c.Text == "OK")
+						{
+							((Button)c).PerformClick();
+							return;
+						}
+			};
+			t.Start();
+			try
+			{
+				return action();
+			}
+			finally
+			{
+				t.Stop();
+				t.Dispose();
+			}
 		}
 	}
 }
