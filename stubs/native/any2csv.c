@@ -5,8 +5,8 @@
 int any2csv(const char *in, const char *outName, const char *outDir, const char *fmt)
 {
 	format f;
-	char *pin = chemin(in), *pout = joindre(outDir, outName), *l = malloc(MAX_LIG);
-	FILE *fin = fopen(pin, "r"), *fout = NULL;
+	char *pout = joindre(outDir, outName), *l = malloc(MAX_LIG);
+	FILE *fin = ouvrir_texte(in), *fout = NULL;
 	int i, ret = 0;
 	if (lire_format(fmt, &f) != 0 || f.n == 0) ret = 1;
 	else if (!fin) ret = 2;
@@ -25,6 +25,6 @@ int any2csv(const char *in, const char *outName, const char *outDir, const char 
 	}
 	if (fin) fclose(fin);
 	if (fout) fclose(fout);
-	free(pin); free(pout); free(l);
+	free(pout); free(l);
 	return ret;
 }

@@ -21,6 +21,16 @@ static char *chemin(const char *s)
 	return r;
 }
 
+/* ouvre un fichier texte en lecture, sans l'éventuel BOM UTF-8 qu'écrit Encoding.Default sous Mono */
+static FILE *ouvrir_texte(const char *fic)
+{
+	char *p = chemin(fic);
+	FILE *fp = fopen(p, "r");
+	free(p);
+	if (fp && !(fgetc(fp) == 0xEF && fgetc(fp) == 0xBB && fgetc(fp) == 0xBF)) rewind(fp);
+	return fp;
+}
+
 static char *joindre(const char *rep, const char *nom)
 {
 	char *r = malloc(strlen(rep) + strlen(nom) + 2), *p;
@@ -39,9 +49,8 @@ static void sans_fin_ligne(char *l)
 /* NOM;DEBUT;LARGEUR[;TYPE] ; renvoie -1 si le fichier est illisible */
 static int lire_format(const char *fic, format *f)
 {
-	char *p = chemin(fic), l[1024];
-	FILE *fp = fopen(p, "r");
-	free(p);
+	char l[1024];
+	FILE *fp = ouvrir_texte(fic);
 	f->n = 0;
 	if (!fp) return -1;
 	while (fgets(l, sizeof l, fp) && f->n < MAX_CHAMPS) {

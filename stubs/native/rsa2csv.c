@@ -39,9 +39,7 @@ int rsa2csv(const char *in, const char *outDir, const char *fmtFix, const char *
 	inobs = indice(&ffix, "NOBS"); idas = indice(&ffix, "NBDAS"); iact = indice(&ffix, "NBACT");
 	if (inobs < 0 || idas < 0 || iact < 0) return 1;
 	lfix = longueur(&ffix); ldia = longueur(&fdia); lact = longueur(&fact);
-	p = chemin(in);
-	fin = fopen(p, "r");
-	free(p);
+	fin = ouvrir_texte(in);
 	if (!fin) return 2;
 	for (i = 0; i < 4; i++) {
 		p = joindre(outDir, noms[i]);

@@ -40,11 +40,10 @@ static int comparer(const void *a, const void *b)
 
 int trific(const char *ssp, uint64_t *lus, uint64_t *ecrits)
 {
-	char *p = chemin(ssp), l[2048], entree[1024] = "", sortie[1024] = "", sens[8], fs[16] = "";
-	FILE *fp = fopen(p, "r"), *fin, *fout;
+	char *p, l[2048], entree[1024] = "", sortie[1024] = "", sens[8], fs[16] = "";
+	FILE *fp = ouvrir_texte(ssp), *fin, *fout;
 	int n = 0, cap = 1024, i, *ordre, crlf = 0;
 	char *buf = malloc(MAX_LIG);
-	free(p);
 	*lus = *ecrits = 0;
 	if (!fp) return 1;
 	ncles = 0;
@@ -61,9 +60,7 @@ int trific(const char *ssp, uint64_t *lus, uint64_t *ecrits)
 		}
 	}
 	fclose(fp);
-	p = chemin(entree);
-	fin = fopen(p, "r");
-	free(p);
+	fin = ouvrir_texte(entree);
 	if (!fin) return 2;
 	lignes = malloc(cap * sizeof *lignes);
 	while (fgets(buf, MAX_LIG, fin)) {
