@@ -25,12 +25,9 @@ namespace System.Data.OleDb
 		public void Open()
 		{
 			JetSql.Enregistrer();
-			Sqlite = new SqliteConnection("Data Source=" + _Fichier + ";Version=3;FailIfMissing=True");
+			// journal WAL : une connexion peut lire pendant qu'une autre écrit, comme sous Jet
+			Sqlite = new SqliteConnection("Data Source=" + _Fichier + ";Version=3;FailIfMissing=True;Journal Mode=WAL;Default Timeout=30");
 			Sqlite.Open();
-			using (SqliteCommand cmd = new SqliteCommand("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000", Sqlite))
-			{
-				cmd.ExecuteNonQuery();
-			}
 		}
 
 		internal bool Ouverte

@@ -16,7 +16,9 @@ namespace LEDDA.Tests
 			using (ChSauv f = new ChSauv())
 			{
 				Outils.Champ<FolderBrowserDialog>(f, "fbdRepAppliANO").SelectedPath = dossier;
-				return Outils.ValiderDialogues(() => Outils.Cliquer(f, "btnRech_Click"));
+				string message = null;
+				Outils.Dialogues(() => message = Outils.Cliquer(f, "btnRech_Click"));
+				return message;
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -28,6 +29,7 @@ namespace LEDDA.Tests
 		internal static CTraitements Reinit()
 		{
 			string bd = App + "/sys/bd/datim.mdb";
+			Directory.SetCurrentDirectory(App);
 			if (!File.Exists(bd + ".orig"))
 				File.Copy(bd, bd + ".orig");
 			File.Delete(bd + "-wal");
@@ -59,30 +61,42 @@ namespace LEDDA.Tests
 			return (T)form.GetType().GetField(nom, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 		}
 
-		/// <summary>Pendant l'action, valide chaque dialogue modal par son bouton OK</summary>
-		internal static string ValiderDialogues(Func<string> action)
+		/// <summary>Pendant l'action, relève le texte de chaque boîte de message et valide chaque dialogue modal
+		/// (OK, Open, Save) ; renvoie les messages affichés</summary>
+		internal static List<string> Dialogues(Action action)
 		{
-			Timer t = new Timer { Interval = 300 };
+			List<string> messages = new List<string>();
+			Timer t = new Timer { Interval = 200 };
 			t.Tick += (s, e) =>
 			{
 				foreach (Form f in Application.OpenForms)
+				{
+					FieldInfo texte = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					if (texte != null)
+					{
+						messages.Add((string)texte.GetValue(f));
+						((Button[])f.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f))[0].PerformClick();
+						return;
+					}
 					foreach (Control c in f.Controls)
-						if (c is Button && c.Text == "OK")
+						if (c is Button && (c.Text == "OK" || c.Text == "Open" || c.Text == "Save"))
 						{
 							((Button)c).PerformClick();
 							return;
 						}
+				}
 			};
 			t.Start();
 			try
 			{
-				return action();
+				action();
 			}
 			finally
 			{
 				t.Stop();
 				t.Dispose();
 			}
+			return messages;
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace CS_Script
                 parameters.ReferencedAssemblies.Add(a.Location);
             }
             CompilerResults results = icc.CompileAssemblyFromSource(parameters, sourceText);
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
                 return false;
             }

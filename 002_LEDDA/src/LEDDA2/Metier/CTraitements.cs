@@ -306,7 +306,7 @@ namespace LEDDA2.Metier
 					if (sep != null)
 					{
 						this.SchemaIni(sPathApplication, sNomFic, sep, sRepFmt + sNomTable + ".fmt");
-						sNomFicSans = sNomFic.Substring(sNomFic.LastIndexOf("\\")+1, sNomFic.Length - sNomFic.LastIndexOf("\\")-1);
+						sNomFicSans = Path.GetFileName(sNomFic);
 						sPathFic = sPathApplication + ConfigurationSettings.AppSettings["bdwks"] + sNomFicSans;
 				
 						if (File.Exists(sPathFic)==false)
@@ -343,7 +343,7 @@ namespace LEDDA2.Metier
 		{
 			string sLigFmt;
 			string sFicSch = sPathApplication + ConfigurationSettings.AppSettings["Schema"];
-			string sNomFicSans = sNomFic.Substring(sNomFic.LastIndexOf("\\") + 1, sNomFic.Length - sNomFic.LastIndexOf("\\")-1);
+			string sNomFicSans = Path.GetFileName(sNomFic);
 
 			if (sNomFic == "" || sNomFic == null)
 			{
@@ -591,8 +591,8 @@ namespace LEDDA2.Metier
 		public string[,] ImportParam(string sNomXml, string[] sNomParam)
 		{
 			int iUp = 0;
-			string sPath = sNomXml.Substring(0, sNomXml.LastIndexOf(@"\")+1);
-			string sNomFic = sNomXml.Substring(sNomXml.LastIndexOf(@"\")+1, sNomXml.Length-sNomXml.LastIndexOf(@"\")-1);
+			string sPath = Path.GetDirectoryName(sNomXml);
+			string sNomFic = Path.GetFileName(sNomXml);
 			CFichierXml FileToWork = new CFichierXml(sNomFic, sPath);
 			string[,] tParam = new string[sNomParam.Length, 2];
 
@@ -1022,6 +1022,7 @@ namespace LEDDA2.Metier
 					throw new ArgumentException("Impossible de décompresser le fichier zip.", sNomFicOut);
 				}
 				tNomFic = Directory.GetFiles(sWksDir);
+				Array.Sort(tNomFic, StringComparer.Ordinal);
 				tNomFicMod = this.SupprListLog(tNomFic, tListExcept);
 
 				if (this.oSignCalc.VerifSignList(tNomFic, sSign) == true)

@@ -657,8 +657,8 @@ namespace LEDDA2
 				if(DialogResult.OK == saveFileDialog1.ShowDialog())
 				{
 					Path = saveFileDialog1.FileName;
-					NomFichier = Path.Substring(Path.LastIndexOf(@"\") + 1, Path.Length - Path.LastIndexOf(@"\") -1);
-					Path = Path.Substring(0, Path.LastIndexOf(@"\"));
+					NomFichier = System.IO.Path.GetFileName(Path);
+					Path = System.IO.Path.GetDirectoryName(Path);
 					if(!oTrt.isThePathCorrect( Path, PathApplication) )
 					{throw new Exception("Vous ne pouvez pas enregistrer le fichier dans ce répertoire ou ses sous-répertoires");}
 					if(NomFichier != "SecRssCand.zip")
@@ -792,14 +792,14 @@ namespace LEDDA2
 				saveFileDialog1.CheckPathExists = true;
 				saveFileDialog1.FileName = "SecRssCtl.zip";
 				saveFileDialog1.Title = "Enregistrement du fichier destiné à l'outil de gestion de contrôle : ";
-				string IumFile = OutFile.Substring(0, OutFile.LastIndexOf(@"\")) + @"\ium.txt";
+				string IumFile = System.IO.Path.GetDirectoryName(OutFile) + @"\ium.txt";
 				oTrt.Renommer(OutFile, IumFile);
 
 				if(DialogResult.OK == saveFileDialog1.ShowDialog())
 				{
 					Path = saveFileDialog1.FileName;
-					string NomFichier = Path.Substring(Path.LastIndexOf(@"\") + 1, Path.Length - Path.LastIndexOf(@"\") -1);
-					Path = Path.Substring(0, Path.LastIndexOf(@"\"));
+					string NomFichier = System.IO.Path.GetFileName(Path);
+					Path = System.IO.Path.GetDirectoryName(Path);
 					if(!oTrt.isThePathCorrect( Path, PathApplication) )
 					{
 						MessageBox.Show("Vous ne pouvez pas enregistrer le fichier dans ce répertoire ou ses sous-répertoires","Avertissement",MessageBoxButtons.OK,MessageBoxIcon.Warning);
@@ -1018,7 +1018,7 @@ namespace LEDDA2
 				oTrt.CreaFicDatatableToXml(dt_datatableArr, sOutputFileNameXml, sxslFileName);
 				if (File.Exists(sOutputFileNameXml))
 				{
-					using (Process Proc = System.Diagnostics.Process.Start(sOutputFileNameXml))
+					using (Process Proc = Environment.OSVersion.Platform == PlatformID.Unix ? Process.Start("xdg-open", sOutputFileNameXml.Replace('\\', '/')) : System.Diagnostics.Process.Start(sOutputFileNameXml))
 					{
 						if (Proc != null)
 						{
@@ -1096,7 +1096,7 @@ namespace LEDDA2
 				oTrt.CreaFicDatatableToXml(dt_datatableArr, sOutputFileNameXml, sxslFileName);
 				if (File.Exists(sOutputFileNameXml))
 				{
-					using (Process Proc = System.Diagnostics.Process.Start(sOutputFileNameXml))
+					using (Process Proc = Environment.OSVersion.Platform == PlatformID.Unix ? Process.Start("xdg-open", sOutputFileNameXml.Replace('\\', '/')) : System.Diagnostics.Process.Start(sOutputFileNameXml))
 					{
 						if (Proc != null)
 						{
