@@ -117,10 +117,23 @@ namespace LEDDA.Tests
 				string message = string.Join("\n", Outils.Dialogues(() => Outils.Cliquer(f, "btnAfficherEffectif_Click")));
 				Assert.True(message == "", message);
 			}
-			string xml = File.ReadAllText(Outils.App + "/sys/fmt/Rapport_moduleA.xml");
+			string xml = File.ReadAllText(Outils.App + "/sys/fmt/Rapport_moduleA.xml", System.Text.Encoding.GetEncoding("ISO-8859-1"));
 			Assert.Contains("Rapport_moduleA.xsl", xml);
 			Assert.Contains("<libactiv>Requête</libactiv>", xml);
 			Assert.Contains("<Valeur>1e trimestre 2024</Valeur>", xml);
+		}
+
+		[Fact]
+		public void ExporterRefuseLeDossierDuProgramme()
+		{
+			Outils.Reinit();
+			using (LEDDAForm f = new LEDDAForm())
+			{
+				Traiter(f, Scenario.Creer());
+				Assert.Equal(new[] { "Vous ne pouvez pas enregistrer le fichier dans ce répertoire ou ses sous-répertoires" },
+					Outils.Dialogues(() => Outils.Cliquer(f, "btnExportModA_Click")));
+			}
+			Assert.False(File.Exists(Outils.App + "/SecRssCand.zip"));
 		}
 
 		[Fact]

@@ -2108,7 +2108,7 @@ namespace LEDDA2.Metier
 		public void CreaFicDatatableToXml(DataTable[] tListdTable, string sFileName, string sNomXsl)
 		{
 			FileInfo oFileInfo = new FileInfo(@sFileName);
-			StreamWriter sw = new StreamWriter(oFileInfo.FullName, false, Encoding.Default);
+			StreamWriter sw = new StreamWriter(oFileInfo.FullName, false, Encoding.GetEncoding("ISO-8859-1"));
 			
 			sw.WriteLine("<?xml version=" + '"' + "1.0" + '"' + " encoding=" + '"' + "ISO-8859-1" + '"' + "?>");
 

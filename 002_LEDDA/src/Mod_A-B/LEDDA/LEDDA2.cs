@@ -656,7 +656,7 @@ namespace LEDDA2
 		
 				if(DialogResult.OK == saveFileDialog1.ShowDialog())
 				{
-					Path = saveFileDialog1.FileName;
+					Path = System.IO.Path.GetFullPath(saveFileDialog1.FileName);
 					NomFichier = System.IO.Path.GetFileName(Path);
 					Path = System.IO.Path.GetDirectoryName(Path);
 					if(!oTrt.isThePathCorrect( Path, PathApplication) )
@@ -797,7 +797,7 @@ namespace LEDDA2
 
 				if(DialogResult.OK == saveFileDialog1.ShowDialog())
 				{
-					Path = saveFileDialog1.FileName;
+					Path = System.IO.Path.GetFullPath(saveFileDialog1.FileName);
 					string NomFichier = System.IO.Path.GetFileName(Path);
 					Path = System.IO.Path.GetDirectoryName(Path);
 					if(!oTrt.isThePathCorrect( Path, PathApplication) )
