@@ -20,6 +20,9 @@ namespace LEDDA.Tests
 				Assert.Contains(boites, b => b.Text == "Après tirage au sort (Module B)");
 				Assert.Equal("Outils", f.Menu.MenuItems[0].Text);
 				Assert.NotNull(((Button)f.Controls.Find("btnRechModA", true)[0]).Image);
+				Assert.Empty(Outils.Dialogues(() => Outils.Cliquer(f, "LEDDAForm_Load")));
+				Assert.Equal("", f.Controls.Find("lblParam", true)[0].Text);
+				Assert.StartsWith("LEDDA ", f.Text);
 			}
 		}
 	}

@@ -26,14 +26,10 @@ namespace QUATEVIA.API.PP.UTILS.Wrapper
 		}
 
 		/// <summary>
-		/// Décompresse le kit, importe chaque fichier texte dans la table de son nom et calcule sa signature
+		/// Décompresse le kit (absent ou illisible : exception), importe chaque fichier texte dans la table de son nom et calcule sa signature
 		/// </summary>
 		public void ImporterKitRef()
 		{
-			if (!File.Exists(FileName))
-			{
-				throw new FileNotFoundException("Kit de références introuvable", FileName);
-			}
 			string sRepKit = Path.Combine(ReferenceDir, "wksref");
 			if (Directory.Exists(sRepKit))
 			{
