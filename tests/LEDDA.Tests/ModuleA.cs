@@ -1,11 +1,9 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using LEDDA2;
 using LEDDA2.Metier;
-using QUATEVIA.API.PP.UTILS.BD;
 using Xunit;
 
 namespace LEDDA.Tests
@@ -13,12 +11,6 @@ namespace LEDDA.Tests
 	/// <summary>Module A de LEDDAForm : chargement de la feuille, Traiter, Liste des effectifs, Exporter</summary>
 	public class ModuleA
 	{
-		internal static string[] Lignes(string sql)
-		{
-			return new AccesBD(Outils.Cnx).doREQ_SEL_DT(sql, "T").Rows.Cast<DataRow>()
-				.Select(r => string.Join("|", r.ItemArray.Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
-		}
-
 		internal static System.Collections.Generic.List<string> Charger(LEDDAForm f, string feuille)
 		{
 			Outils.Champ<OpenFileDialog>(f, "openFileDialog1").FileName = feuille;
@@ -82,10 +74,10 @@ namespace LEDDA.Tests
 			using (LEDDAForm f = new LEDDAForm())
 				Assert.Equal(new[] { "Récupération de l'archive et traitement DATIM terminés" }, Traiter(f, s));
 
-			Assert.Equal(new[] { "1|3", "3|1", "3|2", "4|2" }, Lignes("SELECT CPT, NOBS FROM RES_EXTRACT ORDER BY CPT, NOBS"));
+			Assert.Equal(new[] { "1|3", "3|1", "3|2", "4|2" }, Outils.Lignes("SELECT CPT, NOBS FROM RES_EXTRACT ORDER BY CPT, NOBS"));
 			Assert.Equal(new[] { "1|1|1|1|1", "2|2|50|1|0", "3|3|150|2|2", "4|4|1|1|1" },
-				Lignes("SELECT CPT, TYPACTIV, EFF_EPMSI_NODOUB, EFF_LEDDA_INIT, EFF_LEDDA_NODOUB FROM ACTIV_INFOS ORDER BY CPT"));
-			Assert.Equal(new[] { "101|0.1|0.1|1|2" }, Lignes("SELECT TEST, MOY, STD, ALERTE, SCORE FROM T_RESULDATIM"));
+				Outils.Lignes("SELECT CPT, TYPACTIV, EFF_EPMSI_NODOUB, EFF_LEDDA_INIT, EFF_LEDDA_NODOUB FROM ACTIV_INFOS ORDER BY CPT"));
+			Assert.Equal(new[] { "101|0.1|0.1|1|2" }, Outils.Lignes("SELECT TEST, MOY, STD, ALERTE, SCORE FROM T_RESULDATIM"));
 		}
 
 		[Theory]

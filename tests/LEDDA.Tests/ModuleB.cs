@@ -57,7 +57,7 @@ namespace LEDDA.Tests
 				Assert.StartsWith("1e trimestre 2024 FINESS 123456789 Signature de référence : ", Outils.Champ<Label>(f, "lblParam").Text);
 			}
 			Assert.EndsWith("123456789.2024.1.2.", oTrt.RechBDDParamByNom(Outils.App, "chemintrt"));
-			Assert.Equal(new[] { "4" }, ModuleA.Lignes("SELECT COUNT(*) FROM FEUIL_EXTR"));
+			Assert.Equal(new[] { "4" }, Outils.Lignes("SELECT COUNT(*) FROM FEUIL_EXTR"));
 		}
 
 		[Theory]
@@ -82,7 +82,7 @@ namespace LEDDA.Tests
 			Traiter().Dispose();
 
 			Assert.Equal(new[] { "0000001|0000000004|0000300", "0000002|0000000002|0000200", "0000003|0000000001|0000999" },
-				ModuleA.Lignes("SELECT NUMSEQECH, NUMLIGRSS, NUMRSS FROM T_DEF ORDER BY NUMSEQECH"));
+				Outils.Lignes("SELECT NUMSEQECH, NUMLIGRSS, NUMRSS FROM T_DEF ORDER BY NUMSEQECH"));
 			string[] ctl = File.ReadAllLines(Outils.App + "/sys/wks/rss_ctl.txt");
 			string[] rss = File.ReadAllLines(Path.Combine(Outils.Donnees, "archive/2in/fic.rss.txt"));
 			Assert.Equal(new[] { "120241" + "0" + oTrt.RechBDDParamByNom(Outils.App, "signdata"),

@@ -1,11 +1,8 @@
 using System;
-using System.Data;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using LEDDA2.Metier;
 using QUATEVIA.API.PP.MCO.DATIM;
-using QUATEVIA.API.PP.UTILS.BD;
 using Xunit;
 
 namespace LEDDA.Tests
@@ -13,11 +10,6 @@ namespace LEDDA.Tests
 	/// <summary>Import des RSA, transcodage et fichiers d'échange, à travers les bibliothèques natives</summary>
 	public class Natifs
 	{
-		private static string[] Colonne(string sql)
-		{
-			return new AccesBD(Outils.Cnx).doREQ_SEL_DT(sql, "T").Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray();
-		}
-
 		[Fact]
 		public void LesRsa213SontImportesDansT_RSA_T_DIA_T_ACT_T_VAR()
 		{
@@ -31,11 +23,11 @@ namespace LEDDA.Tests
 			Assert.True(new DataLoader(Outils.Cnx, Outils.App).ImporterFicExt(rsa, "213", 1));
 
 			Assert.Equal(new[] { "1|05M091|I10", "2|06C041|K358", "3|23Z02Z|Z515" },
-				Colonne("SELECT NOBS || '|' || GHMGENRSA || '|' || DP FROM T_RSA ORDER BY NOBS"));
-			Assert.Equal(new[] { "1|E119", "1|I500", "3|C509" }, Colonne("SELECT NOBS || '|' || DAS FROM T_DIA ORDER BY NOBS, DAS"));
+				Outils.Lignes("SELECT NOBS, GHMGENRSA, DP FROM T_RSA ORDER BY NOBS"));
+			Assert.Equal(new[] { "1|E119", "1|I500", "3|C509" }, Outils.Lignes("SELECT NOBS, DAS FROM T_DIA ORDER BY NOBS, DAS"));
 			Assert.Equal(new[] { "1|DEQP003|1", "2|HHFA016|1", "2|ZZLP025|1" },
-				Colonne("SELECT NOBS || '|' || CODACT || '|' || NBOCC FROM T_ACT ORDER BY NOBS, CODACT"));
-			Assert.Equal(new[] { "1|2", "2|2", "3|2" }, Colonne("SELECT NOBS || '|' || NBRUM FROM T_VAR ORDER BY NOBS"));
+				Outils.Lignes("SELECT NOBS, CODACT, NBOCC FROM T_ACT ORDER BY NOBS, CODACT"));
+			Assert.Equal(new[] { "1|2", "2|2", "3|2" }, Outils.Lignes("SELECT NOBS, NBRUM FROM T_VAR ORDER BY NOBS"));
 		}
 
 		[Fact]
@@ -47,7 +39,7 @@ namespace LEDDA.Tests
 			oTrt.TranscodIndexRSS(Outils.App, tra);
 
 			Assert.Equal(new[] { "0000012|0000000001|0000000001", "0000345|0000000002|0000000004" },
-				Colonne("SELECT NUMRSS || '|' || CLERSA || '|' || NUMLIGRSS FROM T_TRA ORDER BY NUMRSS"));
+				Outils.Lignes("SELECT NUMRSS, CLERSA, NUMLIGRSS FROM T_TRA ORDER BY NUMRSS"));
 		}
 
 		[Fact]

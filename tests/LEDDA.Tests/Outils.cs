@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using LEDDA2.Metier;
+using QUATEVIA.API.PP.UTILS.BD;
 
 namespace LEDDA.Tests
 {
@@ -24,6 +27,12 @@ namespace LEDDA.Tests
 		internal static string Donnees
 		{
 			get { return Path.Combine(Path.GetTempPath(), "ledda-tests"); }
+		}
+
+		internal static string[] Lignes(string sql)
+		{
+			return new AccesBD(Cnx).doREQ_SEL_DT(sql, "T").Rows.Cast<DataRow>()
+				.Select(r => string.Join("|", r.ItemArray.Select(v => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
 		}
 
 		internal static CTraitements Reinit()
