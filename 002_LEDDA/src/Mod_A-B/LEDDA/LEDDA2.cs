@@ -479,6 +479,8 @@ namespace LEDDA2
 		[STAThread]
 		static void Main() 
 		{
+			// Exception sortie d'un gestionnaire d'événement : avertissement, comme sous .NET Framework (Mono fermerait la fenêtre)
+			Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e) { MessageBox.Show(e.Exception.Message, "Avertissement", MessageBoxButtons.OK, MessageBoxIcon.Warning); };
 			Application.Run(new LEDDAForm());
 		}
 		/*--------------------------------------------------*/
