@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
 using LEDDA2;
+using LEDDA2.Fichiers;
 using LEDDA2.Metier;
 using Xunit;
 
@@ -83,6 +85,7 @@ namespace LEDDA.Tests
 		[Theory]
 		[InlineData("signdata", "Aucun archive ne correspond à la feuille d'extraction fournie")]
 		[InlineData("kit", "Problème de chargement du fichier de références")]
+		[InlineData("hors", "Problème de chargement du fichier de références")]
 		[InlineData("signref", "Version des références de LEDDA différente de celle utilisée par e-PMSI")]
 		[InlineData("type", "Type d'activité inconnu")]
 		[InlineData("script", "Problème d'exécution de l'activité de type 2")]
@@ -94,8 +97,12 @@ namespace LEDDA.Tests
 				cas == "signref" ? new string('B', 32) : null, cas == "signdata" ? new string('C', 32) : null);
 			if (cas == "kit")
 				File.Delete(Outils.App + "/ref/refctlpub2024T1.zip");
+			if (cas == "hors")
+				using (ZipArchive z = ZipFile.Open(Outils.App + "/ref/refctlpub2024T1.zip", ZipArchiveMode.Update))
+					z.CreateEntry("../hors.txt");
 			using (LEDDAForm f = new LEDDAForm())
 				Assert.StartsWith(message, Traiter(f, s)[0]);
+			Assert.False(File.Exists(Outils.App + "/ref/hors.txt"));
 		}
 
 		[Fact]
@@ -126,6 +133,32 @@ namespace LEDDA.Tests
 					Outils.Dialogues(() => Outils.Cliquer(f, "btnExportModA_Click")));
 			}
 			Assert.False(File.Exists(Outils.App + "/SecRssCand.zip"));
+		}
+
+		[Fact]
+		public void ExporterSousUnAutreNomEnregistreSecRssCandDansLeDossierChoisi()
+		{
+			Outils.Reinit();
+			string autre = Directory.CreateDirectory(Path.Combine(Outils.Donnees, "autre")).FullName;
+			using (LEDDAForm f = new LEDDAForm())
+			{
+				Traiter(f, Scenario.Creer());
+				Directory.SetCurrentDirectory(Outils.Donnees);
+				Assert.Equal(new[] { "Ce nom de fichier n'est pas valide. Le fichier sera enregistré dans " + autre + "\\SecRssCand.zip", "Exportation terminée" },
+					Outils.Dialogues(() => Outils.Cliquer(f, "btnExportModA_Click"), Path.Combine(autre, "Autre.zip")));
+			}
+			Assert.True(File.Exists(Path.Combine(autre, "SecRssCand.zip")));
+		}
+
+		/// <summary>CFichierText, qui écrit les fichiers de l'export : enregistrement dont la première colonne est exclue</summary>
+		[Fact]
+		public void UnEnregistrementSansSaPremiereColonneNeCommencePasParUnSeparateur()
+		{
+			System.Data.DataTable t = new System.Data.DataTable();
+			t.Columns.Add("A");
+			t.Columns.Add("B");
+			t.Columns.Add("C");
+			Assert.Equal("b|c", new CFichierText().CreationEnrSep(t.Rows.Add("a", "b", "c"), new[] { 0 }, "|"));
 		}
 
 		[Fact]

@@ -118,5 +118,19 @@ namespace LEDDA.Tests
 			Assert.Equal(new[] { "UM2" }, File.ReadAllLines(Path.Combine(dest, "ium.txt")));
 			Assert.False(Directory.Exists(Outils.App + "/wks/in"));
 		}
+
+		[Fact]
+		public void ExporterSousUnAutreNomEnregistreSecRssCtlDansLeDossierChoisi()
+		{
+			Outils.Reinit();
+			string autre = Directory.CreateDirectory(Path.Combine(Outils.Donnees, "autre")).FullName;
+			using (LEDDAForm f = Traiter())
+			{
+				Directory.SetCurrentDirectory(Outils.Donnees);
+				Assert.Equal(new[] { "Ce nom de fichier n'est pas valide. Le fichier sera enregistré dans " + autre + "\\SecRssCtl.zip", "Exportation du fichier à contrôler terminée" },
+					Outils.Dialogues(() => Outils.Cliquer(f, "btnExportModB_Click"), Path.Combine(autre, "Controle.zip")));
+			}
+			Assert.True(File.Exists(Path.Combine(autre, "SecRssCtl.zip")));
+		}
 	}
 }

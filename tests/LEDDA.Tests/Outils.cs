@@ -71,8 +71,8 @@ namespace LEDDA.Tests
 		}
 
 		/// <summary>Pendant l'action, relève le texte de chaque boîte de message et valide chaque dialogue modal
-		/// (OK, Open, Save) ; renvoie les messages affichés</summary>
-		internal static List<string> Dialogues(Action action)
+		/// (OK, Open, Save ; avec le nom de fichier saisi s'il est donné) ; renvoie les messages affichés</summary>
+		internal static List<string> Dialogues(Action action, string fichier = null)
 		{
 			List<string> messages = new List<string>();
 			Timer t = new Timer { Interval = 200 };
@@ -90,6 +90,8 @@ namespace LEDDA.Tests
 					foreach (Control c in f.Controls)
 						if (c is Button && (c.Text == "OK" || c.Text == "Open" || c.Text == "Save"))
 						{
+							if (fichier != null && c.Text != "OK")
+								f.Controls.OfType<ComboBox>().First(b => b.DropDownStyle == ComboBoxStyle.DropDown).Text = fichier;
 							((Button)c).PerformClick();
 							return;
 						}

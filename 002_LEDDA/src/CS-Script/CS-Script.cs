@@ -25,7 +25,8 @@ namespace CS_Script
             parameters.ReferencedAssemblies.Add("System.Xml.dll");
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
-                parameters.ReferencedAssemblies.Add(a.Location);
+                if (a.Location != "")
+                    parameters.ReferencedAssemblies.Add(a.Location);
             }
             CompilerResults results = icc.CompileAssemblyFromSource(parameters, sourceText);
             if (results.Errors.HasErrors)

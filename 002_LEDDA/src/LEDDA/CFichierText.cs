@@ -64,7 +64,7 @@ namespace LEDDA2.Fichiers
         {
             if (Exist(this.RepNom))
             {
-                FileStream fs = new FileStream(this.RepNom, FileMode.Open);
+                FileStream fs = new FileStream(this.RepNom, FileMode.Open, FileAccess.Read);
                 _sr = new StreamReader(fs, System.Text.Encoding.Default);
             }
         }
@@ -204,14 +204,16 @@ namespace LEDDA2.Fichiers
         {
             //Parcours des valeurs de la rangée en mémoire
             string stringline = "";
+            bool bPremiere = true;
             for (int i = 0; i < r.ItemArray.Length; i++)
             {
                 if (Array.IndexOf(sListPosException, i) < 0)
                 {
-                    if (i != 0)
+                    if (!bPremiere)
                     {
                         stringline += sep;
                     }
+                    bPremiere = false;
                     stringline += r[i].ToString();
                 }
             }

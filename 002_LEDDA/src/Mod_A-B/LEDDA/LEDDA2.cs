@@ -588,7 +588,7 @@ namespace LEDDA2
 					oTrt.TranscodIndexRSS(PathApplication, FicTra);
 					iDemImport = 1;
 					
-					oTrt.tt_DATIM(prov, PathApplication, StrFe, ZipFeOut, sFiness, bSsr, bLongSej, bPsy
+					oTrt.tt_DATIM(prov, PathApplication, StrFe, ZipFeOut, sFinessVal, bSsr, bLongSej, bPsy
 						, iDemImport ,Convert.ToInt32(sStatut) ,Convert.ToInt32(sAnnee),Convert.ToInt32(sPeriode),Convert.ToInt32(sTypEtab));
 					// Récupération des infos utiles suite datim
 					oTrt.RecupInfosDatim(PathApplication);
@@ -666,7 +666,7 @@ namespace LEDDA2
 					if(NomFichier != "SecRssCand.zip")
 					{
 						MessageBox.Show("Ce nom de fichier n'est pas valide. Le fichier sera enregistré dans " + Path +"\\SecRssCand.zip");
-						saveFileDialog1.FileName = "SecRssCand.zip";
+						saveFileDialog1.FileName = System.IO.Path.Combine(Path, "SecRssCand.zip");
 					}
 
 					_gsSign = oTrt.RechBDDParamByNom(PathApplication, gsSign);
@@ -810,7 +810,7 @@ namespace LEDDA2
 					if(NomFichier != "SecRssCtl.zip")
 					{
 						MessageBox.Show("Ce nom de fichier n'est pas valide. Le fichier sera enregistré dans " + Path +"\\SecRssCtl.zip","Avertissement",MessageBoxButtons.OK,MessageBoxIcon.Warning);
-						saveFileDialog1.FileName = "SecRssCtl.zip";
+						saveFileDialog1.FileName = System.IO.Path.Combine(Path, "SecRssCtl.zip");
 					}
 
 					// Utilisation fonction externe
