@@ -128,8 +128,7 @@ namespace LEDDA2.Fichiers
 			}
 			catch (Exception ex)
 			{
-				Exception e = new Exception("Le fichier n\'est pas au format Xml attendu.",ex);
-				throw e;
+				throw new Exception("Le fichier n\'est pas au format Xml attendu.",ex);
 			}
 			finally
 			{

@@ -116,15 +116,14 @@ namespace QUATEVIA.API.PP.MCO.DATIM
                     sTmpNomFicInVar = sWksDir + @"\wks" + @"\rsa_rtt.txt";
                     break;
             }
-            int iResImport = -1;
-            iResImport = rsa2csv(sTmpNomFicInVar, sWksDir + @"\wks",sFicFmtFix,sFicFmtDia,sFicFmtAct,sFicFmtVar);
+            int iResImport = rsa2csv(sTmpNomFicInVar, sWksDir + @"\wks",sFicFmtFix,sFicFmtDia,sFicFmtAct,sFicFmtVar);
             if (iResImport == 0)
             {
                 AccesBD oAccesBD = new AccesBD(sConxString);
-                if (oAccesBD.ImporterFichier(sNomFicWorkFix = sWksDir + @"\wks\rsa_fix.txt", @"T_RSA",iTypBD))
-                    if (oAccesBD.ImporterFichier(sNomFicWorkVar = sWksDir + @"\wks\rsa_var.txt", @"T_VAR",iTypBD))
-                        if (oAccesBD.ImporterFichier(sNomFicWorkDia = sWksDir + @"\wks\rsa_dia.txt", @"T_DIA",iTypBD))
-                            return oAccesBD.ImporterFichier(sNomFicWorkAct = sWksDir + @"\wks\rsa_act.txt", @"T_ACT",iTypBD);
+                if (oAccesBD.ImporterFichier(sNomFicWorkFix, @"T_RSA",iTypBD))
+                    if (oAccesBD.ImporterFichier(sNomFicWorkVar, @"T_VAR",iTypBD))
+                        if (oAccesBD.ImporterFichier(sNomFicWorkDia, @"T_DIA",iTypBD))
+                            return oAccesBD.ImporterFichier(sNomFicWorkAct, @"T_ACT",iTypBD);
                 return false;
             }
             return false;

@@ -429,8 +429,7 @@ namespace LEDDA2.Metier
 			}
 			catch(Exception ex)
 			{
-				Exception exGlob = new Exception("Erreur lors de la vérification de la feuille d'extraction", ex);
-				throw exGlob;
+				throw new Exception("Erreur lors de la vérification de la feuille d'extraction", ex);
 				
 			}
 			
@@ -465,8 +464,7 @@ namespace LEDDA2.Metier
 			}
 			catch(Exception ex)
 			{
-				Exception exGlob = new Exception("Erreur lors de l'importation de la feuille d'extraction", ex);
-				throw exGlob;
+				throw new Exception("Erreur lors de l'importation de la feuille d'extraction", ex);
 				
 			}
 		}
@@ -1238,7 +1236,6 @@ namespace LEDDA2.Metier
 		/// <returns>nombre de lignes écrites</returns>
 		public long Aff_Fic_Result(string sPathApp, DataTable dTable, string sFileName)
 		{
-			CFichierText ft = new CFichierText();
 
 			string delimiter = "|";
 
@@ -1751,7 +1748,6 @@ namespace LEDDA2.Metier
 		{
 			string sWksDir = sPathApp + ConfigurationSettings.AppSettings["WksDir"];
 			string sNomFicCtl = sPathApp + ConfigurationSettings.AppSettings["RSSCtl"];
-			CFichierText ftCtl = new CFichierText();
 			
 			string stat;
 			string trim;
@@ -1861,7 +1857,6 @@ namespace LEDDA2.Metier
 			string sWksIn = sPathApplication + ConfigurationSettings.AppSettings["WksIn"];
 			string sPathFic;
 			string str=null;
-			CFichierText ft = new CFichierText();
 			long iNumLigFicIn = 0;
 			
 			string sBDD = sPathApp + ConfigurationSettings.AppSettings["bd"]; 
@@ -2138,7 +2133,6 @@ namespace LEDDA2.Metier
 		public long Aff_Fic_Ctl(string sPathApp, DataTable dTable, string sFileName)
 		{
 			
-			CFichierText ft = new CFichierText();
 
 			string delimiter = "|";
 

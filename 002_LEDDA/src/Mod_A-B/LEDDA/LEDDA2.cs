@@ -704,7 +704,6 @@ namespace LEDDA2
 			string prov = "provider = Microsoft.Jet.OLEDB.4.0;Data Source=" + bd;
 			string WksDir = PathApplication + ConfigurationSettings.AppSettings.Get("WksDir");
 			string Swg = PathApplication + ConfigurationSettings.AppSettings.Get("Swg");
-			string WksIn = PathApplication + ConfigurationSettings.AppSettings.Get("WksIn");
 
 			openFileDialog1.InitialDirectory = ".";
 			openFileDialog1.AddExtension = true;
@@ -748,7 +747,6 @@ namespace LEDDA2
 
 		private void btnTrtModB_Click(object sender, System.EventArgs e)
 		{
-			string WksIn = PathApplication + ConfigurationSettings.AppSettings.Get("WksIn");
 			int iFgHs = 9;
 			int iDiffMois = 2;
 
@@ -778,7 +776,6 @@ namespace LEDDA2
 			string OutFile = oTrt.RecupFicZip(PathApplication, "in", "*.ium.txt", WksIn );
 			string Path = "";
 			LEDDA2.Fichiers.CFichier fichier = new CFichierText();
-			string WksDir = PathApplication + ConfigurationSettings.AppSettings.Get("WksDir");
 
 			try
 			{ 
@@ -1002,7 +999,6 @@ namespace LEDDA2
 		}
 		private void btnListNumRSS_Click(object sender, System.EventArgs e)
 		{
-			string sNomFicLog = PathApplication + ConfigurationSettings.AppSettings.Get("log") + @"\Liste_No_RSS_a_controler.txt";
 			string sOutputFileNameXml = PathApplication + ConfigurationSettings.AppSettings.Get("fmt") + @"\Rapport_moduleB.xml";
 			string sxslFileName = PathApplication + ConfigurationSettings.AppSettings.Get("fmt") + @"\Rapport_moduleB.xsl";
 

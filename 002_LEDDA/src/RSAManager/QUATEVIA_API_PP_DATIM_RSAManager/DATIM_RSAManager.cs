@@ -292,7 +292,7 @@ namespace QUATEVIA.API.PP.DATIM.RSA
 				while ((sLigRSA = sreRSA.ReadLine()) != null)
 				{
 					//PICK  SIMPLE CASE
-					switch (string.IsInterned(sLigRSA.Substring(POS_VER, LG_VER)))
+					switch (sLigRSA.Substring(POS_VER, LG_VER))
 					{
 						//ACTIONS
 						case "209":
