@@ -117,8 +117,8 @@ namespace LEDDA2
 		private void btnRech_Click(object sender, System.EventArgs e)
 		{
 			string sStatutDon = "statut";//Statut c'est le nom d'execution du programme
-			string sStatutCOd = oTrt.RechBDDParamByNom(PathApplication, sStatutDon);  // Recup du statut c'est à dire celui du chargement de datim
-			OAppliGen oStat = new OAppliGen(sStatutCOd);
+			string sStatutCode = oTrt.RechBDDParamByNom(PathApplication, sStatutDon);  // Recup du statut c'est à dire celui du chargement de datim
+			OAppliGen oStat = new OAppliGen(sStatutCode);
 			string RepAppliANO = string.Empty;
 			this.fbdRepAppliANO.Description = "Veuillez indiquer le répertoire d'installation du logiciel "+oStat.sAppliANO;
 			if(this.fbdRepAppliANO.ShowDialog()==DialogResult.OK)
@@ -138,9 +138,9 @@ namespace LEDDA2
 				this.DialogResult=DialogResult.OK;
 				return;
 			}
-			catch(System.Exception Datim)
+			catch(System.Exception ex)
 			{
-				throw new System.Exception("Récupération du dossier d'installation du logiciel "+oStat.sAppliANO+" erronée."+'\n'+Datim.Message);
+				throw new System.Exception("Récupération du dossier d'installation du logiciel "+oStat.sAppliANO+" erronée."+'\n'+ex.Message);
 				
 			}
 			this.DialogResult=DialogResult.Cancel;

@@ -544,7 +544,7 @@ namespace LEDDA2
 		#region Module A : traitements
 		private void btnTrtModA_Click(object sender, System.EventArgs e)
 		{
-			string sSigRef = "signdata";
+			string sSignData = "signdata";
 			string sStatut = "statut";
 			string sFiness = "FINESS";
 			string sPeriode = "periode";
@@ -570,7 +570,7 @@ namespace LEDDA2
 					// Chargement RSS
 					this.Cursor = System.Windows.Forms.Cursors.AppStarting;
 					// Récupération paramètres
-					sSigRef = oTrt.RechBDDParamByNom(PathApplication, sSigRef);
+					sSignData = oTrt.RechBDDParamByNom(PathApplication, sSignData);
 					sFinessVal = oTrt.RechBDDParamByNom(PathApplication, sFiness);
 					sPeriode = oTrt.RechBDDParamByNom(PathApplication, sPeriode);
 					sAnnee = oTrt.RechBDDParamByNom(PathApplication, sAnnee);
@@ -580,7 +580,7 @@ namespace LEDDA2
 					if (oTrt.RechBDDParamByNom(PathApplication, sPsy).ToUpper() == "TRUE") {bPsy = true;}
 					sTypEtab = oTrt.RechBDDParamByNom(PathApplication, sTypEtab);
 					_PathAno = RechDossierSwg(PathApplication, sStatut);
-					oTrt.RechercheRSSToBDD(PathApplication, sFinessVal, sPeriode, sAnnee, sStatut, sSigRef, PathAno);
+					oTrt.RechercheRSSToBDD(PathApplication, sFinessVal, sPeriode, sAnnee, sStatut, sSignData, PathAno);
 					// ZipFeOut = Recherche du fichier zip (FE export depuis l'application DATIM
 					ZipFeOut = oTrt.RecupFicZip(PathApplication, "out", "*.rsa", WksOut);
 					FicTra = oTrt.RecupFicZip(PathApplication, "out", "*.tra.txt", WksOut);
@@ -719,16 +719,16 @@ namespace LEDDA2
 					oTrt.VérifSignPd(PathApplication, lblFicCtlTAS.Text, WksDir);
 					oTrt.RecupParamRssDef(PathApplication, WksDir);
 
-					string ArrayParam0 = oTrt.ArrayParam[0, 1];
-					string ArrayParam1 = oTrt.ArrayParam[1, 1];
-					string ArrayParam2 = oTrt.ArrayParam[2, 1];
-					string ArrayParam4 = oTrt.ArrayParam[4, 1];
-					oTrt.RechFicCfg(ArrayParam1, ArrayParam0, ArrayParam4, Swg);
+					string sTrimestre = oTrt.ArrayParam[0, 1];
+					string sAnnee = oTrt.ArrayParam[1, 1];
+					string sStatut = oTrt.ArrayParam[2, 1];
+					string sSignData = oTrt.ArrayParam[4, 1];
+					oTrt.RechFicCfg(sAnnee, sTrimestre, sSignData, Swg);
 					oTrt.ImportFeToBd(prov, PathApplication);
 
-					string gsAnnee = oTrt.ArrayParam[0, 1];
-					_PathAno = RechDossierSwg(PathApplication, ArrayParam2);
-					oTrt.RechercheRSSToBDD(PathApplication, gsAnnee, ArrayParam0, ArrayParam1, ArrayParam2, ArrayParam4, PathAno);
+					string gsFiness = oTrt.ArrayParam[0, 1];
+					_PathAno = RechDossierSwg(PathApplication, sStatut);
+					oTrt.RechercheRSSToBDD(PathApplication, gsFiness, sTrimestre, sAnnee, sStatut, sSignData, PathAno);
 
 					// Affiche infos Fichier en cours
 					AfficheParam(oTrt.ArrayParam);
@@ -747,8 +747,8 @@ namespace LEDDA2
 
 		private void btnTrtModB_Click(object sender, System.EventArgs e)
 		{
-			int iFgHs = 9;
-			int iDiffMois = 2;
+			int iColNumRSSInDef = 9;
+			int iColNumLigRSSInDef = 2;
 
 
 			try
@@ -756,7 +756,7 @@ namespace LEDDA2
 				// Electionner fichier candidat au tirage au sort
 				oTrt.ImportRSSDef(PathApplication, lblFicCtlTAS.Text);
 				// Récupération des RSS sélectionnées pour le contrôle
-				oTrt.RechercheRSS(PathApplication, iFgHs, iDiffMois);
+				oTrt.RechercheRSS(PathApplication, iColNumRSSInDef, iColNumLigRSSInDef);
 				MessageBox.Show("Traitement terminé","Information",MessageBoxButtons.OK,MessageBoxIcon.Information );
 			}
 			catch(Exception Ex)
@@ -811,10 +811,10 @@ namespace LEDDA2
 					}
 
 					// Utilisation fonction externe
-					ExtractDatim.DllSecur ldBdd1 = new DllSecur();
-					if(!ldBdd1.lance_dllCreer_ficsec(sSecurDll,  saveFileDialog1.FileName, NomFicADChiff + "\n" + IumFile))
+					ExtractDatim.DllSecur idllSecur = new DllSecur();
+					if(!idllSecur.lance_dllCreer_ficsec(sSecurDll,  saveFileDialog1.FileName, NomFicADChiff + "\n" + IumFile))
 					{
-						MessageBox.Show(ldBdd1.ErrMess ,"Avertissement",MessageBoxButtons.OK,MessageBoxIcon.Warning);
+						MessageBox.Show(idllSecur.ErrMess ,"Avertissement",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 						// Cela signifie qu'il a eu une erreur pendant le chargement
 						return; // On quitte la procédure.  Il faudra resélectionner le fichier lors du prochain chargement
 					}
@@ -1083,13 +1083,13 @@ namespace LEDDA2
 			DataTable ParamTable;
 			try
 			{
-				DataTable dt_datatable03SR = oTrt.RecupInfosDatim(PathApplication);
+				DataTable dt_InfosDatimModA = oTrt.RecupInfosDatim(PathApplication);
 
 				ParamTable = oTrt.ParamToTable();
 				
 				DataTable[] dt_datatableArr = new DataTable[2];
 				dt_datatableArr[0] = ParamTable;
-				dt_datatableArr[1] = dt_datatable03SR;
+				dt_datatableArr[1] = dt_InfosDatimModA;
 
 				oTrt.CreaFicDatatableToXml(dt_datatableArr, sOutputFileNameXml, sxslFileName);
 				if (File.Exists(sOutputFileNameXml))
