@@ -354,30 +354,30 @@ namespace LEDDA2.Metier
 				throw new ArgumentException("Fichier introuvable", sNomFic);
 			}
 			
-			FileStream fcFmt = new FileStream(sNomFic, FileMode.Open);
-			StreamReader srFmt = new StreamReader(fcFmt, Encoding.Default);
+			FileStream fsFic = new FileStream(sNomFic, FileMode.Open);
+			StreamReader srFic = new StreamReader(fsFic, Encoding.Default);
 
 			// crée un fichier schema.ini pour le séparateur souhaité
 			FileStream fsFmt = new FileStream(sFicFmt, FileMode.Open);
-			StreamReader srFic = new StreamReader(fsFmt, Encoding.Default);
-			StreamWriter swFic=new StreamWriter(sFicSch, false, Encoding.Default);
+			StreamReader srFmt = new StreamReader(fsFmt, Encoding.Default);
+			StreamWriter swSch=new StreamWriter(sFicSch, false, Encoding.Default);
 			
 			try
 			{
-				swFic.WriteLine("["+sNomFicSans+"]");
-				swFic.WriteLine("ColNameHeader=False");
-				swFic.WriteLine("Format=Delimited("+sep+")");
-				swFic.WriteLine("MaxScanRows=10");
-				swFic.WriteLine("CharacterSet=ANSI");
+				swSch.WriteLine("["+sNomFicSans+"]");
+				swSch.WriteLine("ColNameHeader=False");
+				swSch.WriteLine("Format=Delimited("+sep+")");
+				swSch.WriteLine("MaxScanRows=10");
+				swSch.WriteLine("CharacterSet=ANSI");
 				int i = 0;
 				do
 				{
-					sLigFmt=srFic.ReadLine();
+					sLigFmt=srFmt.ReadLine();
 					if (sLigFmt != null)
 					{
 						string [] sRechNomCol = sLigFmt.Split(';');
 						i++;
-						swFic.WriteLine("col" + i + "=" + sRechNomCol[0] + " Char Width " + sRechNomCol[2]);
+						swSch.WriteLine("col" + i + "=" + sRechNomCol[0] + " Char Width " + sRechNomCol[2]);
 					}
 				}while(sLigFmt != null);
 
@@ -390,9 +390,9 @@ namespace LEDDA2.Metier
 			}
 			finally
 			{
-				srFmt.Close();
 				srFic.Close();
-				swFic.Close();
+				srFmt.Close();
+				swSch.Close();
 			}
 		}
 
@@ -1712,7 +1712,7 @@ namespace LEDDA2.Metier
 
 		public void SupprCfgFic(string sPathApp, string sNomfic)
 		{
-			string sLgSej;
+			string sLig;
 
 			// recopie le fichier sans sa première ligne
 			StreamReader sr=new StreamReader(sNomfic, Encoding.Default);
@@ -1720,11 +1720,11 @@ namespace LEDDA2.Metier
 
 			try
 			{
-				sLgSej = sr.ReadLine();
+				sLig = sr.ReadLine();
 
-				while((sLgSej = sr.ReadLine()) != null)
+				while((sLig = sr.ReadLine()) != null)
 				{
-					sw.WriteLine(sLgSej);
+					sw.WriteLine(sLig);
 				}
 			}
 			catch(Exception ex)
@@ -1759,7 +1759,7 @@ namespace LEDDA2.Metier
 			nomVarSign="signdata";
 			sNomVar="statut";
 			sNumSeqQteech = "0";
-			string sNomTable="periode";
+			string sNomPeriode="periode";
 			string sNomAn="annee";
 
 			//recherche et génère le fichier de contrôle
@@ -1777,7 +1777,7 @@ namespace LEDDA2.Metier
 				throw new NullReferenceException("Fichier de sortie invalide");
 
 			string valeurSign = this.RechBDDParamByNom(PathApplication, nomVarSign);
-			trim = this.RechBDDParamByNom(PathApplication, sNomTable);
+			trim = this.RechBDDParamByNom(PathApplication, sNomPeriode);
 			annee = this.RechBDDParamByNom(PathApplication, sNomAn);
 			stat = this.RechBDDParamByNom(PathApplication, sNomVar);
 			fw.WriteLine(trim + annee + stat + sNumSeqQteech + valeurSign);
@@ -2292,73 +2292,73 @@ namespace LEDDA2.Metier
 		/// <returns>objet contenant les valeurs des paramètres</returns>
 		public LEDDAParams InfosParam()
 		{
-			LEDDAParams sParamDebords = new LEDDAParams();
+			LEDDAParams oParams = new LEDDAParams();
 
 			for(int i=0; i<this.ArrayParam.GetLength(0); i++)
 			{
 				switch(this.ArrayParam[i,0])
 				{
 					case "annee":
-						sParamDebords.Annee = this.ArrayParam[i,1];
+						oParams.Annee = this.ArrayParam[i,1];
 						break;
 
 					case "periode":
-						sParamDebords.Trimestre = this.ArrayParam[i,1];
+						oParams.Trimestre = this.ArrayParam[i,1];
 						break;
 
 					case "FINESS":
-						sParamDebords.Finess = this.ArrayParam[i,1];
+						oParams.Finess = this.ArrayParam[i,1];
 						break;
 						
 					case "statut":
-						sParamDebords.Statut = this.ArrayParam[i,1];
+						oParams.Statut = this.ArrayParam[i,1];
 						break;
 
 					case "typetab":
-						sParamDebords.TypEtab = this.ArrayParam[i,1];
+						oParams.TypEtab = this.ArrayParam[i,1];
 						break;
 
 					case "ssr":
-						sParamDebords.SSR = this.ArrayParam[i,1];
+						oParams.SSR = this.ArrayParam[i,1];
 						break;
 
 					case "longsej":
-						sParamDebords.LongSej = this.ArrayParam[i,1];
+						oParams.LongSej = this.ArrayParam[i,1];
 						break;
 
 					case "psy":
-						sParamDebords.Psy = this.ArrayParam[i,1];
+						oParams.Psy = this.ArrayParam[i,1];
 						break;
 
 					case "signref":
-						sParamDebords.SignRef = this.ArrayParam[i,1];
+						oParams.SignRef = this.ArrayParam[i,1];
 						break;
 
 				}
 			}
 
-			if (sParamDebords.Trimestre == "" || sParamDebords.Annee == "") 
+			if (oParams.Trimestre == "" || oParams.Annee == "") 
 			{
-				sParamDebords.Periode = "Inconnue";
+				oParams.Periode = "Inconnue";
 			}
 			else
 			{
-				sParamDebords.Periode = sParamDebords.Trimestre + "e trimestre " + sParamDebords.Annee;
+				oParams.Periode = oParams.Trimestre + "e trimestre " + oParams.Annee;
 			}
 			
-			if (sParamDebords.Finess == "")
+			if (oParams.Finess == "")
 			{
-				sParamDebords.Finess = "Inconnu";
+				oParams.Finess = "Inconnu";
 			}
 			
-			sParamDebords.Service = this.ServiceDeCodeToVal(sParamDebords.SSR, sParamDebords.Psy, sParamDebords.LongSej);
+			oParams.Service = this.ServiceDeCodeToVal(oParams.SSR, oParams.Psy, oParams.LongSej);
 
-			if (sParamDebords.SignRef == "")
+			if (oParams.SignRef == "")
 			{
-				sParamDebords.SignRef = "Inconnue";
+				oParams.SignRef = "Inconnue";
 			}
 
-			return sParamDebords;
+			return oParams;
 		}
 
 		/// <summary>
@@ -2368,22 +2368,22 @@ namespace LEDDA2.Metier
 		public string InfosAffichageParam()
 		{
 			string sRet = "";
-			LEDDAParams debords = this.InfosParam();
+			LEDDAParams oParams = this.InfosParam();
 
 			sRet += "**********************************************************" + System.Environment.NewLine;
 			sRet += "Date du traitement : " + DateTime.Now.ToString() + System.Environment.NewLine;
 			sRet += "**********************************************************" + System.Environment.NewLine;
-			sRet += "Période de traitement : " + debords.Periode + System.Environment.NewLine;
-			sRet += "Finess de l'établissement : " + debords.Finess + System.Environment.NewLine;
-			sRet += "Statut de l'établissement : " + this.StatutCodeToVal(debords.Statut) + System.Environment.NewLine;
-			sRet += "Type d'établissement : " + this.TypEtabCodeToVal(debords.TypEtab) + System.Environment.NewLine;
+			sRet += "Période de traitement : " + oParams.Periode + System.Environment.NewLine;
+			sRet += "Finess de l'établissement : " + oParams.Finess + System.Environment.NewLine;
+			sRet += "Statut de l'établissement : " + this.StatutCodeToVal(oParams.Statut) + System.Environment.NewLine;
+			sRet += "Type d'établissement : " + this.TypEtabCodeToVal(oParams.TypEtab) + System.Environment.NewLine;
 
-			if(debords.Service != "")
+			if(oParams.Service != "")
 			{
-				sRet += "Présence du (ou des) service(s) de " + debords.Service + System.Environment.NewLine;
+				sRet += "Présence du (ou des) service(s) de " + oParams.Service + System.Environment.NewLine;
 			}
 
-			sRet += "Signature des références : " + debords.SignRef + System.Environment.NewLine;
+			sRet += "Signature des références : " + oParams.SignRef + System.Environment.NewLine;
 
 			return sRet;
 		}
@@ -2394,7 +2394,7 @@ namespace LEDDA2.Metier
 		/// <returns>DataTable contenant les couples de nom et valeurs des paramètres installés</returns>
 		public DataTable ParamToTable()
 		{
-			LEDDAParams debords = this.InfosParam();
+			LEDDAParams oParams = this.InfosParam();
 
 			DataTable ParamTable = new DataTable("Param");
 			DataColumn dc;
@@ -2420,35 +2420,35 @@ namespace LEDDA2.Metier
 
 			drParam = ParamTable.NewRow();
 			drParam["Libelle"] = "Période de traitement";
-			drParam["Valeur"] = debords.Periode;
+			drParam["Valeur"] = oParams.Periode;
 			ParamTable.Rows.Add(drParam);
 
 			drParam = ParamTable.NewRow();
 			drParam["Libelle"] = "Finess de l'établissement";
-			drParam["Valeur"] = debords.Finess;
+			drParam["Valeur"] = oParams.Finess;
 			ParamTable.Rows.Add(drParam);
 
 			drParam = ParamTable.NewRow();
 			drParam["Libelle"] = "Statut de l'établissement";
-			drParam["Valeur"] = this.StatutCodeToVal(debords.Statut);
+			drParam["Valeur"] = this.StatutCodeToVal(oParams.Statut);
 			ParamTable.Rows.Add(drParam);
 
 			drParam = ParamTable.NewRow();
 			drParam["Libelle"] = "Type d'établissement";
-			drParam["Valeur"] = this.TypEtabCodeToVal(debords.TypEtab);
+			drParam["Valeur"] = this.TypEtabCodeToVal(oParams.TypEtab);
 			ParamTable.Rows.Add(drParam);
 
-			if(debords.Service != "")
+			if(oParams.Service != "")
 			{
 				drParam = ParamTable.NewRow();
 				drParam["Libelle"] = "Présence du (ou des) service(s) de ";
-				drParam["Valeur"] = debords.Service;
+				drParam["Valeur"] = oParams.Service;
 				ParamTable.Rows.Add(drParam);
 			}
 
 			drParam = ParamTable.NewRow();
 			drParam["Libelle"] = "Signature des références";
-			drParam["Valeur"] = debords.SignRef;
+			drParam["Valeur"] = oParams.SignRef;
 			ParamTable.Rows.Add(drParam);
 
 			return ParamTable;
