@@ -14,7 +14,7 @@ namespace QUATEVIA.API.PP.UTILS
 		{
 		}
 
-		public void CreateFicSecstring(string ZipName, string FilesToZip)
+		public void CreateFicSec(string ZipName, string FilesToZip)
 		{
 			switch (creer_ficsec("4CC1A88C-207A-4538-87ED-5446E5393733", ZipName, FilesToZip))
 			{

@@ -224,9 +224,9 @@ namespace QUATEVIA.API.PP.DATIM.EXTRACT
                 dsDATIM.AcceptChanges();
 
                 // RECHERCHE DES CODES VALIDES
-                int iNbCodeNonVal = Convert.ToInt32(_abADO.doREQ_SEL("SELECT COUNT(*) FROM FEUIL_EXTR WHERE (((FEUIL_EXTR.TYPACTIV) IN (1,2,3,4)))"));
+                int iNbCodeVal = Convert.ToInt32(_abADO.doREQ_SEL("SELECT COUNT(*) FROM FEUIL_EXTR WHERE (((FEUIL_EXTR.TYPACTIV) IN (1,2,3,4)))"));
                 // SI CODES VALIDES -> INIT T_RSA T_ACT T_DIA
-                if (iNbCodeNonVal > 0)
+                if (iNbCodeVal > 0)
                 {
                     // INIT RSA
                     if (!this.import_RSA(sNomFicRSA, iYear, sConnStr, sRepTrav))
@@ -567,8 +567,8 @@ namespace QUATEVIA.API.PP.DATIM.EXTRACT
                 return 7;
             }
             // VERIFICATION DE LA SIGNATURE DU REFERENTIEL
-            int iNbCodeNonVal = System.Convert.ToInt32(_abADO.doREQ_SEL("SELECT COUNT(*) FROM FEUIL_EXTR WHERE SIGNREF='" + (refSign ?? string.Empty).Replace("'", "''") + "'"));
-            if (iNbCodeNonVal == 0)
+            int iNbSignRefVal = System.Convert.ToInt32(_abADO.doREQ_SEL("SELECT COUNT(*) FROM FEUIL_EXTR WHERE SIGNREF='" + (refSign ?? string.Empty).Replace("'", "''") + "'"));
+            if (iNbSignRefVal == 0)
             {
                 return 8;
             }
@@ -622,11 +622,11 @@ namespace QUATEVIA.API.PP.DATIM.EXTRACT
                             case 2:
                                 // GENERATE METHOD RULE DLL
                                 // VAR
-                                String iRules = GetRulesString(rsFeuillExtract["infoactiv"].ToString(), sConnStr);
+                                String sRules = GetRulesString(rsFeuillExtract["infoactiv"].ToString(), sConnStr);
                                 // INIT BASE
                                 _abADO.doREQ_ACT("DELETE * FROM RES_RSA_ELUS");
                                 // CREATE DLL SOURCE WITH SCRIPT
-                                if (!cscScript.ExecuteSource(iRules, sConnStr, iTypEtab, bSSR, bLS, bPSY))
+                                if (!cscScript.ExecuteSource(sRules, sConnStr, iTypEtab, bSSR, bLS, bPSY))
                                 {
                                     return 6;
                                 }
@@ -648,9 +648,9 @@ namespace QUATEVIA.API.PP.DATIM.EXTRACT
                                 // IF NUM RSA
                                 // CALC MAX RSA
                                 // VAR
-                                String iCode = rsFeuillExtract["CPT"].ToString();
+                                String sCode = rsFeuillExtract["CPT"].ToString();
                                 // MAKE REQUEST
-                                sSQLCom = "INSERT INTO RES_EXTRACT (CPT,NOBS) SELECT " + iCode + ", CLNG(CLERSA)FROM FEUIL_EXTR,T_TRA WHERE (CPT=" + iCode + ") " +
+                                sSQLCom = "INSERT INTO RES_EXTRACT (CPT,NOBS) SELECT " + sCode + ", CLNG(CLERSA)FROM FEUIL_EXTR,T_TRA WHERE (CPT=" + sCode + ") " +
                                     "AND TRIM$(INFOACTIV) = NUMRSS";
                                 break;
 

@@ -44,8 +44,8 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public void ExecTest(int iNotest, string sRes, string sSel, bool bNoterRSA)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            string R3 = Convert.ToString(oAccesBD.doREQ_SEL("SELECT CATETAB FROM REF_LIB_TEST WHERE TEST=" + iNotest.ToString()));
-            if (R3 != "2")
+            string sCatEtab = Convert.ToString(oAccesBD.doREQ_SEL("SELECT CATETAB FROM REF_LIB_TEST WHERE TEST=" + iNotest.ToString()));
+            if (sCatEtab != "2")
                 sLocTypEtab = "0";
             else
                 sLocTypEtab = sTypEtab;
@@ -70,8 +70,8 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         {
 
             AccesBD oAccesBD = new AccesBD(sConxString);
-            string R3 = Convert.ToString(oAccesBD.doREQ_SEL("SELECT CATETAB FROM REF_LIB_TEST WHERE TEST=" + iNotest.ToString()));
-            if (R3 != "2")
+            string sCatEtab = Convert.ToString(oAccesBD.doREQ_SEL("SELECT CATETAB FROM REF_LIB_TEST WHERE TEST=" + iNotest.ToString()));
+            if (sCatEtab != "2")
                 sLocTypEtab = "0";
             else
                 sLocTypEtab = sTypEtab;
@@ -179,8 +179,8 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public string GetP5(int iNotest)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            Double D2 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT P5 FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (TEST=" + iNotest.ToString() + ")"));
-            return D2.ToString().Replace(",",".");
+            Double dP5 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT P5 FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (TEST=" + iNotest.ToString() + ")"));
+            return dP5.ToString().Replace(",",".");
         }
         /// <summary>
         /// Récupérer P95 du test
@@ -189,8 +189,8 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public string GetP95(int iNotest)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            Double D2 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT P95 FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (TEST=" + iNotest.ToString() + ")"));
-            return D2.ToString().Replace(",",".");
+            Double dP95 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT P95 FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (TEST=" + iNotest.ToString() + ")"));
+            return dP95.ToString().Replace(",",".");
         } 
         #endregion
  
@@ -203,9 +203,9 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public string GetScoreStd(int iNotest)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            Double D2 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER*IIF(IIF(((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD))>0,((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD)),0)<1,IIF(((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD))>0,((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD)),0),1)
+            Double dScore = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER*IIF(IIF(((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD))>0,((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD)),0)<1,IIF(((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD))>0,((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD)),0),1)
               FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")"));
-            return D2.ToString().Replace(",",".");
+            return dScore.ToString().Replace(",",".");
     }
 
         ///<summary>
@@ -215,9 +215,9 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public string GetScoreGHM(int iNotest)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            Double D2 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER-IIF(T_RESULDATIM.VALEUR>0,IIF(T_RESULDATIM.VALEUR=1,2,IIF(T_RESULDATIM.VALEUR=2,1,0)),REF_TEST_DATIM.PONDER)
+            Double dScore = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER-IIF(T_RESULDATIM.VALEUR>0,IIF(T_RESULDATIM.VALEUR=1,2,IIF(T_RESULDATIM.VALEUR=2,1,0)),REF_TEST_DATIM.PONDER)
                                FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")"));
-            return D2.ToString().Replace(",",".");
+            return dScore.ToString().Replace(",",".");
         }
     
         #endregion       
@@ -230,8 +230,8 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public string GetScoreABS(int iNotest)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            Double D2 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER*IIF(ABS((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD))<1,ABS((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD)),1) FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")"));
-            return D2.ToString().Replace(",",".");
+            Double dScore = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER*IIF(ABS((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD))<1,ABS((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD)),1) FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")"));
+            return dScore.ToString().Replace(",",".");
         }
 
         /// <summary>
@@ -241,9 +241,9 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         public string GetScoreABS2Min(int iNotest)
         {
             AccesBD oAccesBD = new AccesBD(sConxString);
-            Double D2 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT IIF((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)<0,ABS(T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD),0) FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")"));
-            Double D3 = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (REF_TEST_DATIM.TEST=" + iNotest.ToString() + ")"));
-            return Convert.ToString(D3 * Math.Min(D2, 1)).Replace(",",".");
+            Double dEcart = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT IIF((T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)<0,ABS(T_RESULDATIM.VALEUR-REF_TEST_DATIM.MOY)/IIF(REF_TEST_DATIM.STD=0,0.0000000001,REF_TEST_DATIM.STD),0) FROM T_RESULDATIM INNER JOIN REF_TEST_DATIM ON T_RESULDATIM.TEST = REF_TEST_DATIM.TEST WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (T_RESULDATIM.TEST=" + iNotest.ToString() + ")"));
+            Double dPonder = Convert.ToDouble(oAccesBD.doREQ_SEL(@"SELECT REF_TEST_DATIM.PONDER FROM REF_TEST_DATIM WHERE (REF_TEST_DATIM.TYPEB=" + sLocTypEtab + ") AND (REF_TEST_DATIM.TEST=" + iNotest.ToString() + ")"));
+            return Convert.ToString(dPonder * Math.Min(dEcart, 1)).Replace(",",".");
         }
 
         #endregion 
