@@ -1236,7 +1236,6 @@ namespace LEDDA2.Metier
 		/// <returns>nombre de lignes écrites</returns>
 		public long Aff_Fic_Result(string sPathApp, DataTable dTable, string sFileName)
 		{
-
 			string delimiter = "|";
 
 			long iNumLigCsv = -1;
@@ -2133,7 +2132,6 @@ namespace LEDDA2.Metier
 		public long Aff_Fic_Ctl(string sPathApp, DataTable dTable, string sFileName)
 		{
 			
-
 			string delimiter = "|";
 
 			long iNumLigCsv = -1;
