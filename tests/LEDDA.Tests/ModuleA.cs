@@ -105,6 +105,15 @@ namespace LEDDA.Tests
 			Assert.False(File.Exists(Outils.App + "/ref/hors.txt"));
 		}
 
+		/// <summary>CsignatureCalculee, qui signe les archives et le kit : un fichier illisible ne laisse pas son fichier temporaire</summary>
+		[Fact]
+		public void UneSignatureEnEchecSupprimeSonFichierTemporaire()
+		{
+			int avant = Directory.GetFiles(Path.GetTempPath(), "*~signver.tmp").Length;
+			Assert.ThrowsAny<Exception>(() => new LEDDA2.Signature.CsignatureCalculee().CalculVersion(new[] { Path.Combine(Outils.Donnees, "absent") }));
+			Assert.Equal(avant, Directory.GetFiles(Path.GetTempPath(), "*~signver.tmp").Length);
+		}
+
 		[Fact]
 		public void LaListeDesEffectifsEcritLeRapport()
 		{

@@ -30,6 +30,19 @@ namespace LEDDA.Tests
 			Assert.Equal(new[] { "1|2", "2|2", "3|2" }, Outils.Lignes("SELECT NOBS, NBRUM FROM T_VAR ORDER BY NOBS"));
 		}
 
+		/// <summary>Un RSA 211 plus court que ses actes, un dossier de travail absent : l'import échoue</summary>
+		[Fact]
+		public void UnRsaIllisibleNEstPasImporte()
+		{
+			Outils.Reinit();
+			Directory.CreateDirectory(Outils.App + "/wks");
+			string court = Jeu.Ecrire(Outils.Donnees, "court.rsa", (Jeu.Finess + "211").PadRight(146) + "0001");
+			Assert.False(new DataLoader(Outils.Cnx, Outils.App).ImporterFicExt(court, "211", 1));
+
+			string rsa = Jeu.Ecrire(Outils.Donnees, "test.rsa", Jeu.Rsa213(1, "05M091", "I10", new string[0], new string[0]));
+			Assert.False(new DataLoader(Outils.Cnx, Outils.Donnees).ImporterFicExt(rsa, "213", 1));
+		}
+
 		[Fact]
 		public void LeFichierTraRemplitT_TRA()
 		{

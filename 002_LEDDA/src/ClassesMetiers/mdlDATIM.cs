@@ -127,7 +127,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
         }
         #endregion
         #region "Attribut"
-        private static string sConnectionBase;
+        private string sConnectionBase;
         #endregion
     }
 }

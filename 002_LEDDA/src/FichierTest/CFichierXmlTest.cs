@@ -146,6 +146,7 @@ namespace LEDDA2.Test
                 sFic = DossierTest + "fic_Origin\\000000001.2006.1.rss.txt";
                 StreamReader hStrReader = new StreamReader(sFic);
                 Assert.False(this.oFicXml.FicIsXml(hStrReader));
+                hStrReader.Close();
             }
 
         }

@@ -110,7 +110,16 @@ namespace LEDDA2.Test
 
                 /*nom de fichier manifeste null*/
                 sFicManifeste = null;
-                oSignCalc.VerifSignature(sFEPath, sFicManifeste);
+                bool bLevee = false;
+                try
+                {
+                    oSignCalc.VerifSignature(sFEPath, sFicManifeste);
+                }
+                catch (ArgumentNullException)
+                {
+                    bLevee = true;
+                }
+                Assert.True(bLevee);
 
                 /*nom de fichier FE null*/
                 sFicManifeste = sDossierOrigin + "manifeste.mnf";
@@ -480,11 +489,11 @@ namespace LEDDA2.Test
                 {
                     sChaineBin = "1234546";
                     oParam[0] = sChaineBin;
-                    MIBinToInt.Invoke(oSignCalc, oParam);
+                    MIBinToBase32.Invoke(oSignCalc, oParam);
 
                     sChaineBin = "-000011111";
                     oParam[0] = sChaineBin;
-                    MIBinToInt.Invoke(oSignCalc, oParam);
+                    MIBinToBase32.Invoke(oSignCalc, oParam);
                 }
             }
             catch (TargetInvocationException tiex)

@@ -161,9 +161,24 @@ namespace LEDDA2.Test
                 asParam = new string[] { "FINESS", "annee", "periode", "ssr", "longsej", "psy", "statut", "typetab", "signref", "signdata" };
                 asResParam = this.oFicTrt.ImportParam(sNomFic, asParam);
 
+                for (int iCpt = 0; iCpt < 10; iCpt++)
+                {
+                    Assert.Equals(asTestParam[iCpt, 0], asResParam[iCpt, 0]);
+                    Assert.Equals(asTestParam[iCpt, 1], asResParam[iCpt, 1]);
+                }
+
                 // ajout d'un parametres inexistant
                 asParam = new string[] { "FINESS", "", "periode", "ssr", "", "psy", "statut", "typetab", "", "signdata" };
                 asResParam = this.oFicTrt.ImportParam(sNomFic, asParam);
+
+                // seuls les paramètres trouvés sont rangés, dans l'ordre de la liste
+                int[] aiTrouves = new int[] { 0, 2, 3, 5, 6, 7, 9 };
+                for (int iCpt = 0; iCpt < aiTrouves.Length; iCpt++)
+                {
+                    Assert.Equals(asTestParam[aiTrouves[iCpt], 0], asResParam[iCpt, 0]);
+                    Assert.Equals(asTestParam[aiTrouves[iCpt], 1], asResParam[iCpt, 1]);
+                }
+                Assert.Null(asResParam[aiTrouves.Length, 0]);
             }
         }
 
@@ -210,7 +225,17 @@ namespace LEDDA2.Test
 
                 // fichier incorrect
                 sNomFic = sDossierOrigin + "incorrect.txt";
-                this.oFicTrt.ImportParam(sNomFic, asTestParam1);
+                Exception exLevee = null;
+                try
+                {
+                    this.oFicTrt.ImportParam(sNomFic, asTestParam1);
+                }
+                catch (Exception ex)
+                {
+                    exLevee = ex;
+                }
+                Assert.NotNull(exLevee);
+                Assert.Equals(typeof(Exception), exLevee.GetType());
 
                 // de dossier correct
                 sNomFic = sDossierOrigin + "\\000000001.2006.1.rss.txt";

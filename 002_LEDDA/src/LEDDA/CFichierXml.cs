@@ -94,7 +94,7 @@ namespace LEDDA2.Fichiers
 			}
 			finally
 			{
-				xtr.Close();
+				this.Fermer();
 			}
 		}
 

@@ -171,13 +171,13 @@ namespace QUATEVIA.API.PP.DATIM.EXTRACT
             }
 
             // EXPORT CHAINE VERS XML FILE 
-            StreamWriter swSortie;
             try
             {
                 File.Delete(sRepTrav + @"\wks\feuil_extr.xml");
-                swSortie = new StreamWriter(sRepTrav + @"\wks\feuil_extr.xml", false, Encoding.Default);
-                swSortie.WriteLine(sFeuillExtract);
-                swSortie.Close();
+                using (StreamWriter swSortie = new StreamWriter(sRepTrav + @"\wks\feuil_extr.xml", false, Encoding.Default))
+                {
+                    swSortie.WriteLine(sFeuillExtract);
+                }
             }
             catch
             {

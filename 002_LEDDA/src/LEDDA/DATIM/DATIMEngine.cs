@@ -248,9 +248,9 @@ namespace QUATEVIA.API.PP.MCO.DATIM
 
         #endregion 
         #region "Attributs"
-        private static string sConxString;
-        private static string sTypEtab;
-        private static string sLocTypEtab;
+        private string sConxString;
+        private string sTypEtab;
+        private string sLocTypEtab;
         #endregion
           
     }

@@ -130,8 +130,8 @@ namespace QUATEVIA.API.PP.MCO.DATIM
         }
 
         #region "Attributs"
-        private static string sConxString;
-        private static string sWksDir;
+        private string sConxString;
+        private string sWksDir;
         #endregion
         
     }

@@ -91,6 +91,12 @@ namespace LEDDA2.Signature
 					sw.WriteLine(CalculHashFile(saLstFic[iC]));
 				}
 			}
+			catch
+			{
+				sw.Close();
+				tmpFileCollec.Delete();
+				throw;
+			}
 			finally
 			{
 				sw.Close();

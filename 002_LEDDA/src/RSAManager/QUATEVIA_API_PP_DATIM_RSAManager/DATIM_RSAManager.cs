@@ -165,7 +165,7 @@ namespace QUATEVIA.API.PP.DATIM.RSA
 			//ERREUR
 			catch
 			{
-				return "";
+				throw;
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace QUATEVIA.API.PP.DATIM.RSA
 			//ERREUR
 			catch
 			{
-				return "";
+				throw;
 			}
 		}
 		#endregion Methodes privees
@@ -278,7 +278,17 @@ namespace QUATEVIA.API.PP.DATIM.RSA
 			//Ouverture du fichier en entrée
 			StreamReader sreRSA = new StreamReader(sNomFicRSA, System.Text.Encoding.Default);
 			//Ouverture du fichier en sortie
-			StreamWriter sreFicRTT = new StreamWriter(sRepOut + @"\rsa_rtt.txt", false, System.Text.Encoding.Default);
+			StreamWriter sreFicRTT;
+			try
+			{
+				sreFicRTT = new StreamWriter(sRepOut + @"\rsa_rtt.txt", false, System.Text.Encoding.Default);
+			}
+			//ERREUR
+			catch
+			{
+				sreRSA.Close();
+				return 2;
+			}
 			string sLigRSA;
 			StringBuilder sbLigRTT = new StringBuilder("");
 			//RECUPERATION NB-UM
