@@ -19,10 +19,10 @@ namespace LEDDA.Tests
 			return Outils.Dialogues(() => Outils.Cliquer(f, "btnRechModA_Click"));
 		}
 
-		internal static System.Collections.Generic.List<string> Traiter(LEDDAForm f, Scenario s)
+		internal static System.Collections.Generic.List<string> Traiter(LEDDAForm f, Scenario s, string bouton = null)
 		{
 			Charger(f, s.Feuille);
-			return Outils.Dialogues(() => Outils.Cliquer(f, "btnTrtModA_Click"));
+			return Outils.Dialogues(() => Outils.Cliquer(f, "btnTrtModA_Click"), bouton: bouton);
 		}
 
 		/// <summary>Module A complet, exporté dans le dossier de données des tests</summary>
@@ -89,11 +89,13 @@ namespace LEDDA.Tests
 		[InlineData("signref", "Version des références de LEDDA différente de celle utilisée par e-PMSI")]
 		[InlineData("type", "Type d'activité inconnu")]
 		[InlineData("script", "Problème d'exécution de l'activité de type 2")]
+		[InlineData("requete", "SQLite error")]
 		public void TraiterSignaleLesErreurs(string cas, string message)
 		{
 			Outils.Reinit();
 			Scenario s = Scenario.Creer(
-				cas == "type" ? new[] { new[] { "5", "7", "1", "Inconnu", "" } } : cas == "script" ? new[] { new[] { "1", "2", "1", "Faux", "oDE.Inconnu(;" } } : null,
+				cas == "type" ? new[] { new[] { "5", "7", "1", "Inconnu", "" } } : cas == "script" ? new[] { new[] { "1", "2", "1", "Faux", "oDE.Inconnu(;" } }
+				: cas == "requete" ? new[] { new[] { "1", "2", "1", "Table absente", "oACBD.doREQ_SEL(\"SELECT NOBS FROM T_ABSENTE\");" } } : null,
 				cas == "signref" ? new string('B', 32) : null, cas == "signdata" ? new string('C', 32) : null);
 			if (cas == "kit")
 				File.Delete(Outils.App + "/ref/refctlpub2024T1.zip");
@@ -103,6 +105,18 @@ namespace LEDDA.Tests
 			using (LEDDAForm f = new LEDDAForm())
 				Assert.StartsWith(message, Traiter(f, s)[0]);
 			Assert.False(File.Exists(Outils.App + "/ref/hors.txt"));
+		}
+
+		[Fact]
+		public void TraiterSArreteSiLeDossierGENRSANEstPasIndique()
+		{
+			Outils.Reinit();
+			Scenario s = Scenario.Creer();
+			File.Delete(Path.Combine(s.Genrsa, "WGENRSA.exe"));
+			using (LEDDAForm f = new LEDDAForm())
+				Assert.Equal(new[] { "L'application GENRSA ne se trouve pas dans le répertoire par défaut. Veuillez indiquer son emplacement.",
+						"L'emplacement de l'application GENRSA n'a pas été indiqué. Importation annulée.", "Traitement erroné" },
+					Traiter(f, s, "Cancel"));
 		}
 
 		/// <summary>CsignatureCalculee, qui signe les archives et le kit : un fichier illisible ne laisse pas son fichier temporaire</summary>

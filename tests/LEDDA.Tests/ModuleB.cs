@@ -13,8 +13,8 @@ namespace LEDDA.Tests
 	public class ModuleB
 	{
 		/// <summary>Module A exporté, puis fichier des RSS tirés au sort (outil de contrôle) : RSS 0000300 (n° 1),
-		/// RSS 0000200 (n° 2) et une ligne dont le n° de RSS n'est pas celui de sa ligne</summary>
-		private static string Definitif(string entete = null)
+		/// RSS 0000200 (n° 2) et une ligne dont le n° de RSS n'est pas celui de sa ligne (seule, si demandé)</summary>
+		private static string Definitif(string entete = null, bool seulementFaux = false)
 		{
 			Scenario s = ModuleA.Exporter();
 			string lu = Path.Combine(Outils.Donnees, "cand");
@@ -22,10 +22,10 @@ namespace LEDDA.Tests
 			string[][] cand = File.ReadAllLines(Path.Combine(lu, "rss_cand.txt")).Skip(1).Select(l => l.Split('|')).ToArray();
 			Func<string, string, string[], string> ligne = (seq, rss, c) =>
 				string.Join("|", new[] { seq, c[0], c[1], c[2], c[3], c[4], "1", c[5], c[6], rss });
-			string def = Jeu.Ecrire(Path.Combine(Outils.Donnees, "def"), "rss_def.txt", entete ?? "120241" + "0" + s.SignData,
-				ligne("0000002", "0000200", cand.Single(c => c[2] == "98")),
-				ligne("0000003", "0000999", cand.Single(c => c[1] == "0000000001")),
-				ligne("0000001", "0000300", cand.Single(c => c[2] == "99")));
+			string faux = ligne("0000003", "0000999", cand.Single(c => c[1] == "0000000001"));
+			string def = Jeu.Ecrire(Path.Combine(Outils.Donnees, "def"), "rss_def.txt", seulementFaux ? new[] { entete ?? "120241" + "0" + s.SignData, faux }
+				: new[] { entete ?? "120241" + "0" + s.SignData, ligne("0000002", "0000200", cand.Single(c => c[2] == "98")), faux,
+					ligne("0000001", "0000300", cand.Single(c => c[2] == "99")) });
 			string zip = Path.Combine(Outils.Donnees, "SecRssDef.zip");
 			new LEDDA2.Signature.DllSecur().lance_dllCreer_ficsec("00000000-0000-0000-0000-000000000000", zip, def);
 			return zip;
@@ -63,10 +63,11 @@ namespace LEDDA.Tests
 		[Theory]
 		[InlineData("entete", "Ce fichier n'est pas un fichier de numéros RSS définitifs")]
 		[InlineData("modifie", "Signature du fichier d'échange incorrecte")]
+		[InlineData("signdata", "Aucun traitement ne correspond aux paramètres de la feuille d'extraction.")]
 		public void LImportRefuseUnFichierInvalide(string cas, string message)
 		{
 			Outils.Reinit();
-			string zip = Definitif(cas == "entete" ? "12024" : null);
+			string zip = Definitif(cas == "entete" ? "12024" : cas == "signdata" ? "120241" + "0" + new string('C', 32) : null);
 			if (cas == "modifie")
 				using (ZipArchive z = ZipFile.Open(zip, ZipArchiveMode.Update))
 				using (StreamWriter w = new StreamWriter(z.GetEntry("rss_def.txt").Open()))
@@ -89,6 +90,23 @@ namespace LEDDA.Tests
 					"0000001|123456789|0000000004|99|Un RSA|1|1|01012024|31032024|" + rss[3],
 					"0000002|123456789|0000000002|98|Un RSS|1|1|01012024|31032024|" + rss[1],
 					"0000002|123456789|0000000003|98|Un RSS|1|1|01012024|31032024|" + rss[2] }, ctl);
+		}
+
+		/// <summary>Archive GENRSA disparue, aucun RSS tiré retrouvé : message, et pas de fichier de contrôle à exporter</summary>
+		[Theory]
+		[InlineData("archive", "Impossible de décompresser le fichier zip.")]
+		[InlineData("introuvable", "Votre Fichier ")]
+		public void TraiterSignaleLesErreursSansLaisserDeFichierDeControle(string cas, string message)
+		{
+			Outils.Reinit();
+			using (LEDDAForm f = new LEDDAForm())
+			{
+				Importer(f, Definitif(seulementFaux: cas == "introuvable"));
+				if (cas == "archive")
+					File.Delete(Path.Combine(Outils.Donnees, "GENRSA/sauvegarde/123456789.2024.1.2.in.zip"));
+				Assert.StartsWith(message, Outils.Dialogues(() => Outils.Cliquer(f, "btnTrtModB_Click")).Single());
+			}
+			Assert.False(File.Exists(Outils.App + "/sys/wks/rss_ctl.txt"));
 		}
 
 		[Fact]

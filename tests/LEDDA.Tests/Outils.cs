@@ -71,8 +71,8 @@ namespace LEDDA.Tests
 		}
 
 		/// <summary>Pendant l'action, relève le texte de chaque boîte de message et valide chaque dialogue modal
-		/// (OK, Open, Save ; avec le nom de fichier saisi s'il est donné) ; renvoie les messages affichés</summary>
-		internal static List<string> Dialogues(Action action, string fichier = null)
+		/// (OK, Open, Save, ou le bouton donné ; avec le nom de fichier saisi s'il est donné) ; renvoie les messages affichés</summary>
+		internal static List<string> Dialogues(Action action, string fichier = null, string bouton = null)
 		{
 			List<string> messages = new List<string>();
 			Timer t = new Timer { Interval = 200 };
@@ -88,7 +88,7 @@ namespace LEDDA.Tests
 						return;
 					}
 					foreach (Control c in f.Controls)
-						if (c is Button && (c.Text == "OK" || c.Text == "Open" || c.Text == "Save"))
+						if (c is Button && (bouton != null ? c.Text == bouton : c.Text == "OK" || c.Text == "Open" || c.Text == "Save"))
 						{
 							if (fichier != null && c.Text != "OK")
 								f.Controls.OfType<ComboBox>().First(b => b.DropDownStyle == ComboBoxStyle.DropDown).Text = fichier;

@@ -94,8 +94,6 @@ namespace QUATEVIA.API.PP.UTILS.BD
                 oOleDbConnection.Open();
                 return oOleDbCommand.ExecuteScalar();
             }
-            catch
-            { return null; }
             finally
             {
                 oOleDbCommand.Dispose();
@@ -116,7 +114,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
                     }
                 case 2:
                     {
-                        sSelect = "SELECT * INTO " + sNomTable + " FROM OPENROWSET('Microsoft.Jet.OLEDB.4.0','Text;Database=" + oF.DirectoryName + ";','SELECT * FROM " + sNomFichier + "')";
+                        sSelect = "SELECT * INTO " + sNomTable + " FROM OPENROWSET('Microsoft.Jet.OLEDB.4.0','Text;Database=" + oF.DirectoryName + ";','SELECT * FROM " + oF.Name + "')";
                         break;
                     }
                 default:

@@ -80,9 +80,9 @@ namespace LEDDA2.Metier
 				System.Convert.ToInt64(Valeur);
 				return true;
 			}
-			catch (Exception ex)
+			catch
 			{
-				throw new Exception("La valeur " + Valeur + " n'est pas un entier : " + ex.Message);
+				return false;
 			}
 		}
 
@@ -137,6 +137,14 @@ namespace LEDDA2.Metier
 			{
 			}
 			catch(System.Security.SecurityException)
+			{
+				return false;
+			}
+			catch(UnauthorizedAccessException)
+			{
+				return false;
+			}
+			catch(IOException)
 			{
 				return false;
 			}
@@ -356,14 +364,15 @@ namespace LEDDA2.Metier
 			
 			FileStream fsFic = new FileStream(sNomFic, FileMode.Open);
 			StreamReader srFic = new StreamReader(fsFic, Encoding.Default);
-
-			// crée un fichier schema.ini pour le séparateur souhaité
-			FileStream fsFmt = new FileStream(sFicFmt, FileMode.Open);
-			StreamReader srFmt = new StreamReader(fsFmt, Encoding.Default);
-			StreamWriter swSch=new StreamWriter(sFicSch, false, Encoding.Default);
+			FileStream fsFmt = null;
+			StreamWriter swSch = null;
 			
 			try
 			{
+				// crée un fichier schema.ini pour le séparateur souhaité
+				fsFmt = new FileStream(sFicFmt, FileMode.Open);
+				StreamReader srFmt = new StreamReader(fsFmt, Encoding.Default);
+				swSch=new StreamWriter(sFicSch, false, Encoding.Default);
 				swSch.WriteLine("["+sNomFicSans+"]");
 				swSch.WriteLine("ColNameHeader=False");
 				swSch.WriteLine("Format=Delimited("+sep+")");
@@ -391,8 +400,8 @@ namespace LEDDA2.Metier
 			finally
 			{
 				srFic.Close();
-				srFmt.Close();
-				swSch.Close();
+				if (fsFmt != null) fsFmt.Close();
+				if (swSch != null) swSch.Close();
 			}
 		}
 
@@ -1280,6 +1289,8 @@ namespace LEDDA2.Metier
 			// si le fichier résultat est vide
 			if (iNumLigCsv == 0) 
 			{
+				fs.Close();
+				File.Delete(sFileName);
 				throw new Exception("Fichier vide");
 			}
 
@@ -1458,9 +1469,15 @@ namespace LEDDA2.Metier
 
 			sReq = "SELECT * FROM " + dtable.TableName;
 
-			fw.WriteLine(sTrim + sAnnee + sStatut + sNumSeqQteech + sSignature);
-			ftCand.RemplirFichierSep(sPathApp, fw, dtable.TableName, sReq, delimiter);
-			fw.Close();
+			try
+			{
+				fw.WriteLine(sTrim + sAnnee + sStatut + sNumSeqQteech + sSignature);
+				ftCand.RemplirFichierSep(sPathApp, fw, dtable.TableName, sReq, delimiter);
+			}
+			finally
+			{
+				fw.Close();
+			}
 
 			if (ftCand.nblig == -1)
 			{
@@ -1657,9 +1674,11 @@ namespace LEDDA2.Metier
 						this._ArrayParam[i,0] = sLstChampName[i];
 						this._ArrayParam[i,1] = sTabParams[i];
 					}				
-					break;
+					return;
 				}
 			}
+
+			throw new Exception("Aucun traitement ne correspond aux paramètres de la feuille d'extraction.");
 		}
 
 		/// <summary>
@@ -1775,14 +1794,25 @@ namespace LEDDA2.Metier
 			if (fw == null) 
 				throw new NullReferenceException("Fichier de sortie invalide");
 
-			string valeurSign = this.RechBDDParamByNom(PathApplication, nomVarSign);
-			trim = this.RechBDDParamByNom(PathApplication, sNomPeriode);
-			annee = this.RechBDDParamByNom(PathApplication, sNomAn);
-			stat = this.RechBDDParamByNom(PathApplication, sNomVar);
-			fw.WriteLine(trim + annee + stat + sNumSeqQteech + valeurSign);
+			DataTable dtFicDef;
+			long iNbLigCtl;
+			try
+			{
+				string valeurSign = this.RechBDDParamByNom(PathApplication, nomVarSign);
+				trim = this.RechBDDParamByNom(PathApplication, sNomPeriode);
+				annee = this.RechBDDParamByNom(PathApplication, sNomAn);
+				stat = this.RechBDDParamByNom(PathApplication, sNomVar);
+				fw.WriteLine(trim + annee + stat + sNumSeqQteech + valeurSign);
 
-			DataTable dtFicDef = this.Recup_Fic_Def(PathApplication);
-			long iNbLigCtl = this.RemplirFicCtl(sPathApp, PathApplication, fw);
+				dtFicDef = this.Recup_Fic_Def(PathApplication);
+				iNbLigCtl = this.RemplirFicCtl(sPathApp, PathApplication, fw);
+			}
+			catch
+			{
+				fw.Close();
+				File.Delete(sNomFicCtl);
+				throw;
+			}
 			
 			fw.Close();
 			
@@ -1857,6 +1887,7 @@ namespace LEDDA2.Metier
 			string sPathFic;
 			string str=null;
 			long iNumLigFicIn = 0;
+			long iNbLigEcrites = 0;
 			
 			string sBDD = sPathApp + ConfigurationSettings.AppSettings["bd"]; 
 			string strCnx = "provider = Microsoft.Jet.OLEDB.4.0;Data Source="+sBDD;
@@ -1873,7 +1904,8 @@ namespace LEDDA2.Metier
 			
 			OleDbConnection cnx = new OleDbConnection(strCnx);
 			OleDbCommand cmd = new OleDbCommand();
-			
+			OleDbDataReader oT_def = null;
+			StreamWriter fwTmp = null;
 
 			try
 			{
@@ -1882,12 +1914,12 @@ namespace LEDDA2.Metier
   
 				cmd.Connection = cnx;
 				cmd.CommandText = "SELECT * FROM T_DEF ORDER BY NUMLIGRSS ASC";
-				OleDbDataReader oT_def = cmd.ExecuteReader();
+				oT_def = cmd.ExecuteReader();
 				
 				//on crée un fichier temporaire trié
 				//supprimer un éventuel fichier précédent
 				File.Delete(sWksIn + "\\ctl.tmp");
-				StreamWriter fwTmp = new StreamWriter(sWksIn + "\\ctl.tmp", false, Encoding.Default);
+				fwTmp = new StreamWriter(sWksIn + "\\ctl.tmp", false, Encoding.Default);
 
 				while (oT_def.Read())
 				{
@@ -1921,6 +1953,7 @@ namespace LEDDA2.Metier
 									iNumLigFicIn.ToString().PadLeft(10, '0'), oT_def["NACT"].ToString(), oT_def["INTACT"].ToString(),
 									oT_def["EFFACT"].ToString(), oT_def["EFFECH"].ToString(),
 									oT_def["DATEDEB"].ToString(), oT_def["DATEFIN"].ToString().PadLeft(8, '0'), str);
+								iNbLigEcrites++;
 
 								sVersion = oT_def["NUMRSS"].ToString();
 
@@ -1940,6 +1973,7 @@ namespace LEDDA2.Metier
 											iNumLigFicIn.ToString().PadLeft(10, '0'), oT_def["NACT"].ToString(), oT_def["INTACT"].ToString(),
 											oT_def["EFFACT"].ToString(), oT_def["EFFECH"].ToString(),
 											oT_def["DATEDEB"].ToString(), oT_def["DATEFIN"].ToString().PadLeft(8, '0'), str);
+										iNbLigEcrites++;
 									}
 								}
 							}
@@ -1966,7 +2000,7 @@ namespace LEDDA2.Metier
 				File.Delete(sWksIn + "\\ctl.tmp");
 				File.Delete(sWksIn + "\\ctl.tmp.srt");
 
-				return iNumLigFicIn;
+				return iNbLigEcrites;
 			}
 			catch (Exception ex)
 			{
@@ -1974,6 +2008,9 @@ namespace LEDDA2.Metier
 			}
 			finally
 			{
+				fichierIn.Close();
+				if (oT_def != null) oT_def.Close();
+				if (fwTmp != null) fwTmp.Close();
 				cmd.Dispose();
 				cnx.Dispose();
 			}
@@ -2185,6 +2222,8 @@ namespace LEDDA2.Metier
 			// si le fichier résultat est vide
 			if (iNumLigCsv == 0) 
 			{
+				fs.Close();
+				File.Delete(sFileName);
 				throw new Exception("Fichier vide");
 			}			
 			

@@ -956,6 +956,10 @@ namespace LEDDA2
 						throw new Exception("L'application " + sAppName + " ne se trouve pas dans ce répertoire. Importation annulée.");
 					}
 				}
+				else
+				{
+					throw new Exception("L'emplacement de l'application " + sAppName + " n'a pas été indiqué. Importation annulée.");
+				}
 			}
 			return (sStr += @"\sauvegarde\");
 
