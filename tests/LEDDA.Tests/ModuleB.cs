@@ -23,9 +23,9 @@ namespace LEDDA.Tests
 			Func<string, string, string[], string> ligne = (seq, rss, c) =>
 				string.Join("|", new[] { seq, c[0], c[1], c[2], c[3], c[4], "1", c[5], c[6], rss });
 			string faux = ligne("0000003", "0000999", cand.Single(c => c[1] == "0000000001"));
-			string def = Jeu.Ecrire(Path.Combine(Outils.Donnees, "def"), "rss_def.txt", seulementFaux ? new[] { entete ?? "120241" + "0" + s.SignData, faux }
-				: new[] { entete ?? "120241" + "0" + s.SignData, ligne("0000002", "0000200", cand.Single(c => c[2] == "98")), faux,
-					ligne("0000001", "0000300", cand.Single(c => c[2] == "99")) });
+			string[] lignes = seulementFaux ? new[] { faux } : new[] { ligne("0000002", "0000200", cand.Single(c => c[2] == "98")), faux,
+				ligne("0000001", "0000300", cand.Single(c => c[2] == "99")) };
+			string def = Jeu.Ecrire(Path.Combine(Outils.Donnees, "def"), "rss_def.txt", new[] { entete ?? "120241" + "0" + s.SignData }.Concat(lignes).ToArray());
 			string zip = Path.Combine(Outils.Donnees, "SecRssDef.zip");
 			new LEDDA2.Signature.DllSecur().lance_dllCreer_ficsec("00000000-0000-0000-0000-000000000000", zip, def);
 			return zip;
